@@ -39,7 +39,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
 
             // A start time is stamped only if none was recorded yet, so starting a paused trace
             // again keeps its first start time.
-            if (trace.StartTime <= Utils.MinTime)
+            if (trace.StartTime <= TAUtils.MinTime)
             {
                 trace.StartTime = DateTime.Now;
             }

@@ -17,8 +17,8 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.SchemaObjects
     public class Trace : NamedObject, Zalbemex.TraceAnalyzer.Common.TraceManagement.ITrace
     {
         private String _logFileName = String.Empty;
-        private DateTime _startTime = Utils.MinTime;
-        private DateTime _endTime = Utils.MinTime;
+        private DateTime _startTime = TAUtils.MinTime;
+        private DateTime _endTime = TAUtils.MinTime;
         private bool _started = false;
         private DateTime _stopTime;
         private bool _autoRestart = false;
@@ -289,9 +289,9 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.SchemaObjects
         {
             get
             {
-                if (_startTime > Utils.MinTime)
+                if (_startTime > TAUtils.MinTime)
                 {
-                    if (_endTime > Utils.MinTime)
+                    if (_endTime > TAUtils.MinTime)
                     {
                         return _endTime.Subtract(_startTime);
                     }

@@ -52,8 +52,8 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
 
         TraceState _traceState = TraceState.Stopped;
 
-        DateTime _startTime = Utils.MinTime;
-		DateTime _endTime = Utils.MinTime;
+        DateTime _startTime = TAUtils.MinTime;
+		DateTime _endTime = TAUtils.MinTime;
 		
 		RecentConnection _conn, _tableConn = null;
         SqlDataAdapter _adapter;

@@ -14,27 +14,56 @@ using Zalbemex.TraceAnalyzer.ClientTools;
 namespace Zalbemex.TraceAnalyzer.TraceReader
 {
 	/// <summary>
-	/// Data reader placeholder for trace results; its IDataReader 
-	/// members are not implemented.
+	/// Saves trace files into tables; its IDataReader members are not implemented.
 	/// </summary>
 	public class TraceReaderController : IDataReader
 	{
         /// <summary>
-        /// Saving current results to a target table is not supported; no rows are saved.
+        /// Saves the trace file into a target table: the table is created anew and every event of
+        /// the file is written to it in batches.
         /// </summary>
-        /// <param name="fileName">Target file name (to create table name).</param>
+        /// <param name="fileName">Trace file to read</param>
         /// <param name="server">Target server name</param>
         /// <param name="dbName">Target database name</param>
+        /// <param name="ownerName">Target table owner</param>
         /// <param name="tableName">Target table name</param>
         /// <param name="userName">Target authentication user (empty if windows)</param>
         /// <param name="password">Target authentication password</param>
-        /// <returns>Always 0</returns>
+        /// <returns>Number of rows saved</returns>
         public int SaveTable(
-            string fileName, string server, string dbName, string tableName,
+            string fileName, string server, string dbName, string ownerName, string tableName,
             string userName, string password)
         {
-            // Returns 0 without reading or writing anything.
-            return 0;
+            RecentConnection conn = new RecentConnection();
+            conn.ServerName = server;
+            conn.DatabaseName = dbName;
+            conn.TableOwnerName = ownerName;
+            conn.TableName = tableName;
+            if (!string.IsNullOrEmpty(userName))
+            {
+                conn.AuthenticationMode = AuthenticationMode.Username;
+                conn.UserName = userName;
+                conn.Password = password;
+            }
+
+            Zalbemex.TraceAnalyzer.ClientTools.Trace.TraceFile reader = new Zalbemex.TraceAnalyzer.ClientTools.Trace.TraceFile();
+            reader.InitializeAsReader(fileName);
+            try
+            {
+                TraceTableBatchWriter writer = new TraceTableBatchWriter(new Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema.SqlServerTraceSchema());
+                writer.InitializeAsWriter(conn, reader);
+
+                int rows = 0;
+                while (writer.Write())
+                {
+                    rows++;
+                }
+                return rows;
+            }
+            finally
+            {
+                reader.Close();
+            }
         }
 
 // Implementation of the IDataReader class
@@ -42,8 +71,7 @@ namespace Zalbemex.TraceAnalyzer.TraceReader
 
 		void IDataReader.Close()
 		{
-			// Every IDataReader and IDataRecord member below throws; only SaveTable can be called
-			// without an exception.
+			// Every IDataReader and IDataRecord member below throws.
 			throw new Exception("The method or operation is not implemented.");
 		}
 
