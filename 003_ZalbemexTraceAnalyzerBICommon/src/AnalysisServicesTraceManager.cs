@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Zalbemex.TraceAnalyzer.Common;
 using Zalbemex.TraceAnalyzer.Common.TraceManagement;
 using System.Data.SqlClient;
 using System.Diagnostics;
@@ -74,7 +75,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
         public override void PauseTrace(ITrace trace)
         {
             _client.PauseTrace(trace.ID);
-            trace.TraceState = TraceState.tsPaused;
+            trace.TraceState = TraceState.Paused;
         }
 
         public override TraceState GetTraceState(ITrace trace)
@@ -85,7 +86,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
                 _client.UpdateTraceInformation(serverTrace);
                 return serverTrace.TraceState;
             }
-            return TraceState.tsNone;
+            return TraceState.None;
         }
 
         public override ITrace StartNewTrace(RecentConnection traceRepository, TraceStartOptions options)
@@ -135,7 +136,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
             // marked deleted.
             if (trace is SchemaObjects.Trace)
             {
-                if (trace.TraceState != TraceState.tsDeleted)
+                if (trace.TraceState != TraceState.Deleted)
                 {
                     _client.DeleteTrace(trace.ID);
                 }

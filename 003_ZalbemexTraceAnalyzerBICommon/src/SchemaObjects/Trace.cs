@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Collections.Generic;
 using Zalbemex.DbTools.Common;
+using Zalbemex.TraceAnalyzer.Common;
 using Zalbemex.TraceAnalyzer.Common.TraceManagement;
 using Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema;
 

@@ -1,5 +1,8 @@
 using System;
 using System.Threading;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
 using Zalbemex.DbTools.Common;
 using Zalbemex.TraceAnalyzer.Common.TraceManagement;
 using Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema;
@@ -47,14 +50,25 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.ServiceInterop
                 conn.ServerType = ServerType.AnalysisServices;
                 conn.AuthenticationMode = AuthenticationMode.NTAuthentication;
                 AnalysisServicesTraceManager mgr = new AnalysisServicesTraceManager(conn, @"e:\", _schema);
-                options = new TraceStartOptions();
                 mgr.StartNewTrace(@"e:\ttt.trc", options);
             }
         }
         #endregion
 
+        /// <summary>
+        /// Starts the recorder in its own app domain, serving this class over TCP on the port.
+        /// </summary>
         static public void StartRecorderService(int port)
         {
+            AppDomain recorder = AppDomain.CreateDomain("BITraceRecorder", null, AppDomain.CurrentDomain.SetupInformation);
+            recorder.SetData("port", port);
+            recorder.DoCallBack(new CrossAppDomainDelegate(ServeRecorder));
+        }
+
+        static void ServeRecorder()
+        {
+            ChannelServices.RegisterChannel(new TcpChannel((int)AppDomain.CurrentDomain.GetData("port")), false);
+            RemotingConfiguration.RegisterWellKnownServiceType(typeof(AnalysisServicesTraceServer), "BITraceService.rem", WellKnownObjectMode.Singleton);
         }
 
         static public AnalysisServicesTraceServer GetServiceTraceManager()

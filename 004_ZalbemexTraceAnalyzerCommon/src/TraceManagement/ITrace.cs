@@ -78,7 +78,9 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
         Created = 0x01,
         Running = 0x02,
         Paused = 0x04,
-        Stopped = 0x08
+        Stopped = 0x08,
+        Deleted = 0x10,
+        Unknown = 0x20
     }
 
     #endregion

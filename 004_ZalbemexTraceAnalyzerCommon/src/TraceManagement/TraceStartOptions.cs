@@ -6,11 +6,6 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
     [Serializable()]
     public class TraceStartOptions
     {
-        /// <summary>
-        /// Not serialized, so after deserialization this field is null instead of an empty
-        /// dictionary.
-        /// </summary>
-        [NonSerialized()]
         private Dictionary<string, List<string>> _traceEvents = new Dictionary<string, List<string>>();
 
         private string _traceName = string.Empty;
