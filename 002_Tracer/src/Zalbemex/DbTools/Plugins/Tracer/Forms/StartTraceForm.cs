@@ -17,7 +17,7 @@ namespace Zalbemex.DbTools.Plugins.Tracer.Forms
         public StartTraceForm(Plugin plugin)
         {
             InitializeComponent();
-            this.Icon = Resources.Trace16x16;
+            this.Icon = Properties.Resources.Trace16x16;
 
             PluginControl ctrl = new PluginControl(plugin);
             this.Controls.Add(ctrl);

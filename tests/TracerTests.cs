@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Windows.Forms;
+using Xunit;
+using Zalbemex.DbTools.Common;
+using Zalbemex.DbTools.Plugin.Framework;
+using Zalbemex.DbTools.Plugins.Tracer;
+using Zalbemex.DbTools.Plugins.Tracer.Forms;
+
+namespace BackEnd.Tests
+{
+    public class TracerTests
+    {
+        const string Proc = "_ZalbeMex_DbTools_Tracer_Trace";
+
+        /// <summary>
+        /// The host's database service as a server with installed traces would answer it.
+        /// </summary>
+        class InstalledTraces : IDatabaseServices
+        {
+            public DataTable ExecuteSql(RecentConnection connection, string sql)
+            {
+                if (sql.Contains("SERVERPROPERTY"))
+                    return Table("v", "10.0.1600.22");
+                if (sql.Contains("net_address"))
+                    return Table("key", "00155D010203");
+                if (sql.Contains("sysobjects"))
+                    return Table("name", Proc + "RUN", Proc + "PAUSE", Proc + "GONE", Proc + "NEW", Proc + "BROKEN");
+                if (sql.Contains("GetTraceIdRUN")) return Table("TraceId", 2);
+                if (sql.Contains("GetTraceIdPAUSE")) return Table("TraceId", 3);
+                if (sql.Contains("GetTraceIdGONE")) return Table("TraceId", 4);
+                if (sql.Contains("GetTraceIdNEW")) return Table("TraceId", -1);
+                if (sql.Contains("fn_trace_getinfo(2)")) return Table("value", 1);
+                if (sql.Contains("fn_trace_getinfo(3)")) return Table("value", 0);
+                if (sql.Contains("fn_trace_getinfo(4)")) return Table("value");
+                if (sql.Contains("syscomments"))
+                {
+                    DataTable text = new DataTable();
+                    text.Columns.Add("encrypted", typeof(bool));
+                    text.Columns.Add("colid", typeof(int));
+                    text.Columns.Add("text", typeof(string));
+                    text.Rows.Add(false, 1, "-- [FILE_NAME]=['/traces/Trace7'] [HOUR]=[5] [EVENTS0]=[12=1,13] [EV");
+                    text.Rows.Add(false, 2, "ENTS1]=[13=1] [FILTERS0]=[12=1,LIKE,a] [FILTERS1]=[12=10,NOT LIKE,b]");
+                    return text;
+                }
+                throw new InvalidOperationException("no such procedure");
+            }
+
+            static DataTable Table(string column, params object[] values)
+            {
+                DataTable table = new DataTable();
+                table.Columns.Add(column, values.Length > 0 ? values[0].GetType() : typeof(int));
+                foreach (object value in values)
+                    table.Rows.Add(value);
+                return table;
+            }
+        }
+
+        public TracerTests()
+        {
+            ApplicationServices.RegisterService(typeof(IDatabaseServices), new InstalledTraces());
+        }
+
+        [Fact]
+        public void FactoryMakesAPluginWithItsTracePropertiesDialog()
+        {
+            PluginFactory factory = new PluginFactory();
+            Plugin plugin = (Plugin)factory.CreatePluginInstance();
+            Assert.Equal(Plugin.PluginState.New, plugin.State);
+            Assert.Equal("Tracer", plugin.DisplayName);
+            Assert.Same(factory, plugin.PluginFactory);
+            Assert.IsType<PluginControl>(plugin.GetWindow());
+            Assert.Equal(16, factory.PluginImage16x16.Width);
+            Assert.NotNull(factory.MainIcon);
+            Assert.NotNull(factory.SettingsControl);
+
+            using (StartTraceForm form = new StartTraceForm(plugin))
+            {
+                PluginControl panel = Assert.IsType<PluginControl>(form.Controls[0]);
+                ListView parameters = (ListView)panel.Controls[1];
+                Assert.Equal(PluginFactory.GetDefaultTraceName(), parameters.Items[0].SubItems[1].Text);
+                Assert.Equal("Trace Properties", form.Text);
+
+                form.Show();
+                ((Button)form.CancelButton).PerformClick();
+                Assert.False(form.Visible);
+                Assert.Equal(DialogResult.Cancel, form.DialogResult);
+            }
+        }
+
+        [Fact]
+        public void LicenceWithAKeyIsRefused()
+        {
+            PluginFactory factory = new PluginFactory();
+            RecentConnection conn = new RecentConnection();
+            Assert.False(factory.CheckLicense(conn));
+            Assert.ThrowsAny<Exception>(() => factory.VerifyLicense(conn));
+            Assert.ThrowsAny<Exception>(() => factory.ConfirmLicense(conn));
+        }
+
+        [Fact]
+        public void InstalledTracesAreReadFromTheirProcedures()
+        {
+            List<IPlugin> plugins = new PluginFactory().GetInstalledInstances(new RecentConnection());
+            Assert.Equal(5, plugins.Count);
+
+            Plugin running = (Plugin)plugins[0];
+            Assert.Equal("RUN", running.InstanceGuid);
+            Assert.Equal(Plugin.PluginState.Running, running.State);
+            Assert.Equal(2, running.TraceId);
+            Assert.Equal("/traces/Trace7", running.DisplayName);
+            Assert.Equal("5", running.Parameters["HOUR"]);
+            Assert.Null(running.Parameters["STOP_TIME"]);
+            Assert.True(running.HasSchemaSupport);
+
+            List<Plugin.EventInfo> events = (List<Plugin.EventInfo>)running.Parameters["EVENTS"];
+            Assert.Equal(new Plugin.EventInfo[] { new Plugin.EventInfo(12, 1), new Plugin.EventInfo(12, 13), new Plugin.EventInfo(13, 1) }, events.ToArray());
+            Dictionary<int, Plugin.FilterInfo> filters = (Dictionary<int, Plugin.FilterInfo>)running.Parameters["FILTERS"];
+            Assert.Single(filters);
+            Assert.Equal("10", filters[12].Value1);
+            Assert.Equal("NOT LIKE,b", filters[12].Value2);
+
+            Assert.Equal(Plugin.PluginState.Paused, ((Plugin)plugins[1]).State);
+            Assert.Equal(Plugin.PluginState.Finished, ((Plugin)plugins[2]).State);
+            Assert.Equal(Plugin.PluginState.Finished, ((Plugin)plugins[3]).State);
+            Assert.Equal(Plugin.PluginState.Sheduled, ((Plugin)plugins[4]).State);
+            Assert.Equal("Trace8", PluginFactory.GetDefaultTraceName());
+        }
+    }
+}
