@@ -159,6 +159,8 @@ namespace Zalbemex.TraceAnalyzer.Controls
         }
     }
 
+    public delegate void EnumTreeNodesEventHandler(object sender, EnumTreeNodesEventArgs e);
+
     public class EnumTreeNodesEventArgs : System.EventArgs
     {
         private object _tag1 = null;
