@@ -92,6 +92,10 @@ namespace BackEnd.Tests.BI
             Assert.Single(traces);
             Assert.Equal("Recorded", traces[0].Name);
             Assert.Equal(TraceState.Running, traces[0].TraceState);
+            // the events asked for reach the recorder's app domain
+            XmlDocument server = new XmlDocument();
+            server.Load(conn.ServerName);
+            Assert.Equal(2, server.SelectNodes("//Trace/Event").Count);
         }
 
         [Fact]
