@@ -20,7 +20,7 @@ namespace Microsoft.AnalysisServices
         private XmlNodeList Definitions()
         {
             XmlElement traces = _server.Load().DocumentElement["Traces"];
-            return traces == null ? _server.Load().CreateElement("Traces").ChildNodes : traces.SelectNodes("Trace");
+            return traces == null ? new XmlDocument().ChildNodes : traces.SelectNodes("Trace");
         }
 
         public int Count
