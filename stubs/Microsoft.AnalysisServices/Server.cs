@@ -84,6 +84,7 @@ namespace Microsoft.AnalysisServices
             XmlElement discover = (XmlElement)request.GetElementsByTagName("Discover")[0];
             string databaseId = RequestValue(request, "DatabaseID");
             DateTime start = DateTime.Now;
+            XmlElement root = Load().DocumentElement;
 
             Dictionary<TraceColumn, object> values = new Dictionary<TraceColumn, object>();
             values[TraceColumn.EventSubclass] = 31;
@@ -93,10 +94,9 @@ namespace Microsoft.AnalysisServices
             values[TraceColumn.SessionID] = _sessionId;
             values[TraceColumn.StartTime] = start;
             values[TraceColumn.CurrentTime] = start;
-            values[TraceColumn.ServerName] = Load().DocumentElement.GetAttribute("Name");
+            values[TraceColumn.ServerName] = root.GetAttribute("Name");
             Raise(TraceEventClass.DiscoverBegin, values);
 
-            XmlElement root = Load().DocumentElement;
             XmlElement found = root;
             if (databaseId != null)
             {
