@@ -63,6 +63,19 @@ namespace BackEnd.Tests.Common
         }
 
         [Fact]
+        public void DirectArrowIsDrawnBetweenItsPoints()
+        {
+            using (Bitmap bitmap = new Bitmap(100, 70))
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.White);
+                new Zalbemex.TraceAnalyzer.Common.Graphics.GraphicsServices().DrawDirectArrow(g, new Point(10, 10), new Point(90, 60), 3, true);
+                Assert.Equal(SystemColors.Highlight.ToArgb(), bitmap.GetPixel(50, 35).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(20, 55).ToArgb());
+            }
+        }
+
+        [Fact]
         public void OperatorNamesFindTheirImages()
         {
             Image seek = ExecutionPlanImagesManager.GetImageForOperator("Clustered Index Seek");

@@ -10,6 +10,10 @@ namespace Zalbemex.TraceAnalyzer.Common.Graphics
 
         public void DrawDirectArrow(System.Drawing.Graphics g, Point p1, Point p2, int width, bool selected)
         {
+            Pen pen = new Pen(selected ? SystemColors.Highlight : SystemColors.ControlText, width);
+            pen.CustomEndCap = new AdjustableArrowCap(4, 4);
+
+            g.DrawLine(pen, p1, p2);
         }
 
         public static void DrawPolylineArrow(System.Drawing.Graphics g, Point p1, Point p2, Pen pen, bool selected)
