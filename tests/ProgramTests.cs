@@ -1,10 +1,10 @@
 using System;
-using System.Data.SqlClient;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using Xunit;
-using Zalbemex.TraceAnalyzer.ClientTools.Trace;
-using Zalbemex.TraceAnalyzer.TraceReader;
+using Zalbemex.DbTools.Common;
+using Zalbemex.DbTools.Plugin.Framework;
 
 namespace BackEnd.Tests
 {
@@ -26,38 +26,22 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void TraceFileIsReadWithNamesAndValues()
+        public void TraceFileIsSavedIntoATable()
         {
-            TraceFile reader = new TraceFile();
-            reader.InitializeAsReader(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "trace.xml"));
-
-            Assert.Equal("EventClass", reader.GetSchemaTable().Rows[0][0]);
-            Assert.True(reader.Read());
-            Assert.Equal("SQL:BatchCompleted", reader.GetValue(reader.GetOrdinal("EventClass")));
-            Assert.Equal("1520", reader.GetValue(reader.GetOrdinal("Duration")));
-            Assert.True(reader.Read());
-            Assert.Equal("54", reader.GetValue(reader.GetOrdinal("SPID")));
-            Assert.Null(reader.GetValue(reader.GetOrdinal("Reads")));
-            Assert.False(reader.Read());
-            reader.Close();
-            Assert.True(reader.IsClosed);
-        }
-
-        [Fact]
-        public void SaveTableWithoutServerFailsAtTheConnection()
-        {
-            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "trace.xml");
-            Assert.Throws<SqlException>(() =>
-                new TraceReaderController().SaveTable(file, "localhost", "traces", "dbo", "t1", "", ""));
-        }
-
-        [Fact]
-        public void ProgramReportsTheConnectionError()
-        {
+            RecentConnection server = SqlServerStandIn.Start();
             int code;
-            string output = Run("trace.xml -saveastable -S localhost -D traces -T t1", out code);
-            Assert.StartsWith("Error: ", output);
-            Assert.NotEqual(0, code);
+            string output = Run("trace.xml -saveastable -S " + server.ServerName + " -D traces -T t1", out code);
+            Assert.Equal(0, code);
+            Assert.Contains("2 rows saved", output);
+
+            DataTable saved = new DatabaseServices().ExecuteSql(server, "SELECT * FROM t1 ORDER BY RowNumber");
+            Assert.Equal(2, saved.Rows.Count);
+            Assert.Equal(0, saved.Rows[0]["RowNumber"]);
+            Assert.Equal(12, saved.Rows[0]["EventClass"]);
+            Assert.Equal(1520L, saved.Rows[0]["Duration"]);
+            Assert.Equal(1, saved.Rows[1]["RowNumber"]);
+            Assert.Equal("UPDATE t SET a = 1", saved.Rows[1]["TextData"]);
+            Assert.True(saved.Rows[1].IsNull("BinaryData"));
         }
 
         [Fact]

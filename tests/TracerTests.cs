@@ -15,7 +15,8 @@ namespace BackEnd.Tests
         const string Proc = "_ZalbeMex_DbTools_Tracer_Trace";
 
         /// <summary>
-        /// The host's database service as a server with installed traces would answer it.
+        /// The host's database service as a server would answer it whose traces' procedures ran:
+        /// the states that the SQL Server stand-in, which runs no procedure, cannot give.
         /// </summary>
         class InstalledTraces : IDatabaseServices
         {
@@ -26,7 +27,7 @@ namespace BackEnd.Tests
                 if (sql.Contains("net_address"))
                     return Table("key", "00155D010203");
                 if (sql.Contains("sysobjects"))
-                    return Table("name", Proc + "RUN", Proc + "PAUSE", Proc + "GONE", Proc + "NEW", Proc + "BROKEN");
+                    return Table("name", Proc + "RUN", Proc + "PAUSE", Proc + "GONE", Proc + "NEW");
                 if (sql.Contains("GetTraceIdRUN")) return Table("TraceId", 2);
                 if (sql.Contains("GetTraceIdPAUSE")) return Table("TraceId", 3);
                 if (sql.Contains("GetTraceIdGONE")) return Table("TraceId", 4);
@@ -38,10 +39,8 @@ namespace BackEnd.Tests
                 {
                     DataTable text = new DataTable();
                     text.Columns.Add("encrypted", typeof(bool));
-                    text.Columns.Add("colid", typeof(int));
                     text.Columns.Add("text", typeof(string));
-                    text.Rows.Add(false, 1, "-- [FILE_NAME]=['/traces/Trace7'] [HOUR]=[5] [EVENTS0]=[12=1,13] [EV");
-                    text.Rows.Add(false, 2, "ENTS1]=[13=1] [FILTERS0]=[12=1,LIKE,a] [FILTERS1]=[12=10,NOT LIKE,b]");
+                    text.Rows.Add(false, "-- [FILE_NAME]=['/traces/Trace7']");
                     return text;
                 }
                 throw new InvalidOperationException("no such procedure");
@@ -100,32 +99,46 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void InstalledTracesAreReadFromTheirProcedures()
+        public void InstalledTracesAreReadFromTheServersMsdb()
+        {
+            ApplicationServices.RegisterService(typeof(IDatabaseServices), new DatabaseServices());
+            List<IPlugin> plugins = new PluginFactory().GetInstalledInstances(SqlServerStandIn.Start("msdb.xml"));
+            Assert.Equal(2, plugins.Count);
+
+            Plugin trace = (Plugin)plugins[0];
+            Assert.Equal("0A1B2C3D4E5F", trace.InstanceGuid);
+            // the stand-in runs no procedure, so the state query fails
+            Assert.Equal(Plugin.PluginState.Sheduled, trace.State);
+            Assert.Equal("/var/traces/Trace3", trace.DisplayName);
+            Assert.Equal("5", trace.Parameters["MAX_FILE_SIZE"]);
+            Assert.Null(trace.Parameters["STOP_TIME"]);
+            Assert.True(trace.HasSchemaSupport);
+
+            // the procedure text is split over two syscomments rows, joined in colid order
+            List<Plugin.EventInfo> events = (List<Plugin.EventInfo>)trace.Parameters["EVENTS"];
+            Assert.Equal(new Plugin.EventInfo[] { new Plugin.EventInfo(12, 1), new Plugin.EventInfo(12, 13), new Plugin.EventInfo(12, 14), new Plugin.EventInfo(13, 1), new Plugin.EventInfo(13, 12) }, events.ToArray());
+            Dictionary<int, Plugin.FilterInfo> filters = (Dictionary<int, Plugin.FilterInfo>)trace.Parameters["FILTERS"];
+            Assert.Single(filters);
+            Assert.Equal("10", filters[12].Value1);
+            Assert.Equal("NOT LIKE,Profiler%", filters[12].Value2);
+
+            Assert.Equal("/var/traces/Locks", plugins[1].DisplayName);
+            Assert.Equal("Trace4", PluginFactory.GetDefaultTraceName());
+        }
+
+        [Fact]
+        public void InstalledTraceStatesComeFromTheirTraceIds()
         {
             List<IPlugin> plugins = new PluginFactory().GetInstalledInstances(new RecentConnection());
-            Assert.Equal(5, plugins.Count);
+            Assert.Equal(4, plugins.Count);
 
             Plugin running = (Plugin)plugins[0];
             Assert.Equal("RUN", running.InstanceGuid);
             Assert.Equal(Plugin.PluginState.Running, running.State);
             Assert.Equal(2, running.TraceId);
-            Assert.Equal("/traces/Trace7", running.DisplayName);
-            Assert.Equal("5", running.Parameters["HOUR"]);
-            Assert.Null(running.Parameters["STOP_TIME"]);
-            Assert.True(running.HasSchemaSupport);
-
-            List<Plugin.EventInfo> events = (List<Plugin.EventInfo>)running.Parameters["EVENTS"];
-            Assert.Equal(new Plugin.EventInfo[] { new Plugin.EventInfo(12, 1), new Plugin.EventInfo(12, 13), new Plugin.EventInfo(13, 1) }, events.ToArray());
-            Dictionary<int, Plugin.FilterInfo> filters = (Dictionary<int, Plugin.FilterInfo>)running.Parameters["FILTERS"];
-            Assert.Single(filters);
-            Assert.Equal("10", filters[12].Value1);
-            Assert.Equal("NOT LIKE,b", filters[12].Value2);
-
             Assert.Equal(Plugin.PluginState.Paused, ((Plugin)plugins[1]).State);
             Assert.Equal(Plugin.PluginState.Finished, ((Plugin)plugins[2]).State);
             Assert.Equal(Plugin.PluginState.Finished, ((Plugin)plugins[3]).State);
-            Assert.Equal(Plugin.PluginState.Sheduled, ((Plugin)plugins[4]).State);
-            Assert.Equal("Trace8", PluginFactory.GetDefaultTraceName());
         }
     }
 }

@@ -6,6 +6,7 @@ using System.IO;
 using System.Xml;
 using Xunit;
 using Zalbemex.DbTools.Common;
+using Zalbemex.DbTools.Plugin.Framework;
 using Zalbemex.TraceAnalyzer.BI.Common;
 using Zalbemex.TraceAnalyzer.BI.Common.SchemaObjects;
 using Zalbemex.TraceAnalyzer.Common.TraceManagement;
@@ -168,22 +169,33 @@ namespace BackEnd.Tests.BI
         }
 
         [Fact]
-        public void RowsAreHandedToTheAdapterInBatchesOfFive()
+        public void RowsAreSavedToTheTableInBatchesOfFive()
         {
+            RecentConnection server = SqlServerStandIn.Start();
+            DatabaseServices database = new DatabaseServices();
+            database.ExecuteSql(server, "CREATE TABLE [dbo].[rows] ([EventClass] [nvarchar](128) NULL)");
+
             Trace trace = new Trace("T", "T");
             DataTable table = new DataTable();
             table.Columns.Add("EventClass", typeof(string));
             trace.DataTable = table;
-            trace.DataAdapter = new SqlDataAdapter("SELECT 1", "Server=localhost;Connect Timeout=2");
+            SqlDataAdapter adapter = new SqlDataAdapter();
+            adapter.InsertCommand = new SqlCommand("INSERT [dbo].[rows] ([EventClass]) VALUES (@EventClass)", new SqlConnection(DatabaseServices.GetConnectionString(server)));
+            adapter.InsertCommand.Parameters.Add("@EventClass", SqlDbType.NVarChar, 128, "EventClass");
+            trace.DataAdapter = adapter;
 
             for (int i = 0; i < 4; i++)
                 trace.OnTraceEvent(null, new RawEvent());
             Assert.Equal(4, trace.CachedRowCount);
-            Assert.Equal("DiscoverEnd", table.Rows[0]["EventClass"]);
+            Assert.Empty(database.ExecuteSql(server, "SELECT * FROM [rows]").Rows);
 
-            // the fifth row sends the batch, which needs SQL Server
-            Assert.ThrowsAny<Exception>(() => trace.OnTraceEvent(null, new RawEvent()));
-            Assert.Equal(5, table.Rows.Count);
+            // the fifth row sends the batch
+            trace.OnTraceEvent(null, new RawEvent());
+            Assert.Equal(0, trace.CachedRowCount);
+            Assert.Empty(table.Rows);
+            DataTable saved = database.ExecuteSql(server, "SELECT EventClass FROM [rows]");
+            Assert.Equal(5, saved.Rows.Count);
+            Assert.Equal("DiscoverEnd", saved.Rows[4][0]);
         }
     }
 }
