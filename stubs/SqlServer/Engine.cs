@@ -201,12 +201,7 @@ namespace SqlServer
                 }
                 else
                 {
-                    DataColumn column = table.Columns.Add(Name(), ColumnType(Name()));
-                    if (IsSymbol("("))
-                    {
-                        _pos += 2;
-                        Expect(")");
-                    }
+                    DataColumn column = table.Columns.Add(Name(), ColumnType(TypeName()));
                     while (true)
                     {
                         if (IsWord(Peek(), "IDENTITY"))
@@ -409,6 +404,11 @@ namespace SqlServer
             name = parts[parts.Count - 1];
             database = parts.Count > 2 ? parts[parts.Count - 3] : _database;
             owner = parts.Count > 1 && parts[parts.Count - 2].Length > 0 ? parts[parts.Count - 2] : "dbo";
+            return Find(database, owner, name);
+        }
+
+        private DataTable Find(string database, string owner, string name)
+        {
             foreach (DataTable table in _engine.GetDatabase(database).Tables)
             {
                 if (Same(table.TableName, name) && Same(table.ExtendedProperties["owner"] as string ?? "dbo", owner))
@@ -437,17 +437,12 @@ namespace SqlServer
                 {
                     operand = Operand();
                     Expect("AS");
-                    Name();
-                    if (IsSymbol("("))
-                    {
-                        _pos += 2;
-                        Expect(")");
-                    }
+                    TypeName();
                 }
                 else if (IsWord(token, "OBJECT_ID"))
                     operand.Value = ObjectId(Next().Text);
                 else if (IsWord(token, "SERVERPROPERTY") && Same(Next().Text, "ProductVersion"))
-                    operand.Value = typeof(Engine).Assembly.GetName().Version.ToString();
+                    operand.Value = Server.Version.ToString();
                 else
                     throw new SqlError(195, "'" + token.Text + "' is not a recognized built-in function name.");
                 Expect(")");
@@ -473,11 +468,10 @@ namespace SqlServer
         /// </summary>
         private object ObjectId(string name)
         {
-            foreach (DataTable table in _engine.GetDatabase(_database).Tables)
+            DataTable objects = Find(_database, "dbo", "sysobjects");
+            if (objects != null)
             {
-                if (!Same(table.TableName, "sysobjects"))
-                    continue;
-                foreach (DataRow row in table.Rows)
+                foreach (DataRow row in objects.Rows)
                 {
                     if (!row.IsNull("name") && Compare(row["name"], name) == 0)
                         return row["id"];
@@ -665,6 +659,20 @@ namespace SqlServer
             if (token.Kind != 'w' && token.Kind != 'i')
                 throw Syntax(token);
             return token.Text.TrimEnd(' ');
+        }
+
+        /// <summary>
+        /// A type name with its size, such as nvarchar(128); the size is not kept.
+        /// </summary>
+        private string TypeName()
+        {
+            string name = Name();
+            if (IsSymbol("("))
+            {
+                _pos += 2;
+                Expect(")");
+            }
+            return name;
         }
 
         private static bool IsWord(Token token, string word)

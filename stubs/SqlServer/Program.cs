@@ -10,6 +10,11 @@ namespace SqlServer
 {
     public class Server
     {
+        /// <summary>
+        /// The version the stand-in gives as its own: its assembly's.
+        /// </summary>
+        internal static readonly Version Version = typeof(Server).Assembly.GetName().Version;
+
         private TcpListener _listener;
         private Engine _engine;
 

@@ -138,9 +138,8 @@ namespace SqlServer
         {
             // Options VERSION, ENCRYPTION (not supported), INSTOPT and MARS (off), then their data.
             byte[] options = new byte[] { 0x00, 0, 21, 0, 6, 0x01, 0, 27, 0, 1, 0x02, 0, 28, 0, 1, 0x04, 0, 29, 0, 1, 0xFF };
-            Version version = typeof(Session).Assembly.GetName().Version;
             _out.Write(options);
-            _out.Write(new byte[] { (byte)version.Major, (byte)version.Minor, 0, 0, 0, 0, 0x02, 0x00, 0x00 });
+            _out.Write(new byte[] { (byte)Server.Version.Major, (byte)Server.Version.Minor, 0, 0, 0, 0, 0x02, 0x00, 0x00 });
         }
 
         private void Login(byte[] message)
@@ -151,13 +150,12 @@ namespace SqlServer
                 _loginDatabase = _database = database;
 
             string program = "SQL Server stand-in";
-            Version version = typeof(Session).Assembly.GetName().Version;
             _out.Write((byte)0xAD);
             _out.Write((ushort)(1 + 4 + 1 + program.Length * 2 + 4));
             _out.Write((byte)1);
             _out.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });
             WriteBVarChar(program);
-            _out.Write(new byte[] { (byte)version.Major, (byte)version.Minor, 0, 0 });
+            _out.Write(new byte[] { (byte)Server.Version.Major, (byte)Server.Version.Minor, 0, 0 });
 
             WriteDatabaseChange("master", _database);
             _out.Write((byte)0xE3);
