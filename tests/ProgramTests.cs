@@ -42,6 +42,15 @@ namespace BackEnd.Tests
             Assert.Equal(1, saved.Rows[1]["RowNumber"]);
             Assert.Equal("UPDATE t SET a = 1", saved.Rows[1]["TextData"]);
             Assert.True(saved.Rows[1].IsNull("BinaryData"));
+
+            // a trace that carries its own RowNumber column after others
+            string numbered = Path.GetTempFileName();
+            File.WriteAllText(numbered, "<TraceData><Events><Event name=\"SQL:BatchCompleted\"><Column name=\"TextData\">SELECT 1</Column>"
+                + "<Column name=\"RowNumber\">7</Column><Column name=\"SPID\">53</Column></Event></Events></TraceData>");
+            Assert.Contains("1 rows saved", Run("\"" + numbered + "\" -saveastable -S " + server.ServerName + " -D traces -T t2", out code));
+            saved = new DatabaseServices().ExecuteSql(server, "SELECT * FROM t2");
+            Assert.Equal("SELECT 1", saved.Rows[0]["TextData"]);
+            Assert.Equal(53, saved.Rows[0]["SPID"]);
         }
 
         [Fact]

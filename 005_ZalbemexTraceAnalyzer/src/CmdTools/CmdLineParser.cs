@@ -124,11 +124,10 @@ namespace Zalbemex.TraceAnalyzer.CmdTools
                 {
                     if (string.Compare(paramName, pm.Trim(new char[] { '/', '-' }), true) == 0)
                     {
-                        // A flag in the last position has no following argument and yields an
-                        // empty string.
-                        if (i < _params.Length - 1)
+                        // A flag in the last position, or followed by another flag, has no
+                        // value and yields an empty string.
+                        if (i < _params.Length - 1 && !_params[i + 1].StartsWith("/") && !_params[i + 1].StartsWith("-"))
                         {
-                            // The next argument is taken as the value even if it is another flag.
                             // Surrounding double quotes are removed.
                             return _params[i + 1].Trim(new char[] { '"' });
                         }

@@ -138,18 +138,18 @@ namespace Zalbemex.TraceAnalyzer.TraceReader
             bool needComma = false;
             for (int i = 0; i < _columns.Count; i++)
             {
-                if (needComma)
-                {
-                    sbColumns.Append(", ");
-                    sbParameters.Append(", ");
-                }
-
                 string TraceColumnName = _columns[i];
                 ITraceColumnDef columnDef = _columnDefs[TraceColumnName];
 
                 // RowNumber is left out of the INSERT so the database supplies its value.
                 if (TraceColumnName != "RowNumber")
                 {
+                    if (needComma)
+                    {
+                        sbColumns.Append(", ");
+                        sbParameters.Append(", ");
+                    }
+
                     sbColumns.Append("[" + TraceColumnName + "]");
                     sbParameters.Append("@" + TraceColumnName);
                     SqlParameter param = new SqlParameter("@"+TraceColumnName, columnDef.SqlType);
