@@ -47,7 +47,7 @@ namespace Zalbemex.TraceAnalyzer.Common
 			[Out] INPUT_RECORD[] lpBuffer, int nLength, out int lpNumberOfEventsWritten);
 
 		[DllImport("kernel32",SetLastError=true,CharSet=CharSet.Auto)]
-		public static extern bool ReadConsoleOutput(IntPtr hConsoleOutput,[Out]out CHAR_INFO[] lpBuffer,
+		public static extern bool ReadConsoleOutput(IntPtr hConsoleOutput,[Out] CHAR_INFO[] lpBuffer,
 			COORD dwBufferSize, COORD dwBufferCord, ref SMALL_RECT lpReadRegion);
 				
 		[DllImport("kernel32",SetLastError=true,CharSet=CharSet.Auto)]

@@ -71,8 +71,12 @@ namespace Zalbemex.TraceAnalyzer.Common
 						}
 					}
 					if(!foundPid)
+					{
+						reg.Close();
 						return true;
+					}
 				}
+				reg.Close();
 				return false;
 			}
 		}

@@ -53,6 +53,12 @@ namespace BackEnd.Tests.Common
             SqlServerTraceSchema schema = new SqlServerTraceSchema();
             Assert.Same(schema.Columns["Duration"], schema.Columns["duration"]);
             Assert.Null(schema.Columns["NoSuchColumn"]);
+
+            // each column has its own trace column code
+            Assert.Equal(33, schema.Columns["Handle"].ColumnCode);
+            HashSet<int> codes = new HashSet<int>();
+            foreach (ITraceColumnDef def in schema.Columns)
+                Assert.True(codes.Add(def.ColumnCode), def.Name);
         }
     }
 }

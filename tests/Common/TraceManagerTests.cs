@@ -53,6 +53,15 @@ namespace BackEnd.Tests.Common
             ServerTraces otherManager = new ServerTraces(other, dir);
             otherManager.Load();
             Assert.Empty(otherManager.Traces);
+
+            // a named instance's list sits in the same folder
+            other.ServerName = "srv1\\SQL2008";
+            otherManager.Traces.Add(Stopped("Named", DateTime.Now));
+            otherManager.Save();
+            Assert.True(File.Exists(Path.Combine(dir, "srv1_SQL2008_Traces.xml")));
+            otherManager = new ServerTraces(other, dir);
+            otherManager.Load();
+            Assert.Equal("Named", otherManager.Traces[0].Name);
         }
 
         [Fact]

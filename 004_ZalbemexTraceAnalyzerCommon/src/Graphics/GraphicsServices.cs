@@ -14,6 +14,7 @@ namespace Zalbemex.TraceAnalyzer.Common.Graphics
             pen.CustomEndCap = new AdjustableArrowCap(4, 4);
 
             g.DrawLine(pen, p1, p2);
+            pen.Dispose();
         }
 
         public static void DrawPolylineArrow(System.Drawing.Graphics g, Point p1, Point p2, Pen pen, bool selected)
@@ -82,7 +83,15 @@ namespace Zalbemex.TraceAnalyzer.Common.Graphics
             // Draw the surrounding rectangle
             GraphicsPath borderPath = CreateRoundRectPath(r, 1);
                 
-            g.DrawPath(new Pen(borderColor), borderPath);
+            Pen borderPen = new Pen(borderColor);
+            g.DrawPath(borderPen, borderPath);
+
+            borderPen.Dispose();
+            borderPath.Dispose();
+            topBrush.Dispose();
+            bottomBrush.Dispose();
+            topMidPath.Dispose();
+            botMidPath.Dispose();
         }
 
         /// <summary>

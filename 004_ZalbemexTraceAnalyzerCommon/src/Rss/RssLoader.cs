@@ -67,12 +67,20 @@ namespace Zalbemex.TraceAnalyzer.Common.Rss
 
                 Uri uri = new Uri(_rssUri);
                 request = System.Net.WebRequest.Create(uri);
-                responseStream = request.GetResponse().GetResponseStream();
+                System.Net.WebResponse response = request.GetResponse();
+                responseStream = response.GetResponseStream();
 
                 System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
                 doc.XmlResolver = null;
-                doc.Load(responseStream);
-                responseStream.Close();
+                try
+                {
+                    doc.Load(responseStream);
+                }
+                finally
+                {
+                    responseStream.Close();
+                    response.Close();
+                }
 
                 try
                 {

@@ -7,8 +7,8 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
 {
     /// <summary>
     /// Base manager: it holds the trace list for one connection and keeps stopped traces in
-    /// "&lt;ServerName&gt;_Traces.xml" under _path. The server-facing operations throw until a
-    /// subclass overrides them.
+    /// "&lt;ServerName&gt;_Traces.xml" under _path, the '\' of a named instance written as '_'. The
+    /// server-facing operations throw until a subclass overrides them.
     /// </summary>
     public class TraceManagerBase : ITraceManager
     {
@@ -37,7 +37,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
         private void MergePreviousTraces()
         {
             // Merge trace info from the trace repository
-            string traceListsFile = System.IO.Path.Combine(_path, _conn.ServerName + "_Traces.xml");
+            string traceListsFile = System.IO.Path.Combine(_path, _conn.ServerName.Replace('\\', '_') + "_Traces.xml");
             if (!System.IO.File.Exists(traceListsFile))
                 return;
 
@@ -93,7 +93,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
 
         internal void SaveRecordedTracesList()
         {
-            string traceListsFile = System.IO.Path.Combine(_path, _conn.ServerName + "_Traces.xml");
+            string traceListsFile = System.IO.Path.Combine(_path, _conn.ServerName.Replace('\\', '_') + "_Traces.xml");
             // The file is rewritten from scratch, so only traces that are in memory and Stopped at
             // save time survive. Traces that are running or paused are dropped.
             if (System.IO.File.Exists(traceListsFile))

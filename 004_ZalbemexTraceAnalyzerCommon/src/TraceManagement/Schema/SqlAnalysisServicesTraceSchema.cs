@@ -663,8 +663,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
             sc.Add((int)TraceTypes.DiscoverBeginSubclass.DISCOVER_PARTITION_STAT, "DISCOVER_PARTITION_STAT");
             sc.Add((int)TraceTypes.DiscoverBeginSubclass.DISCOVER_DIMENSION_STAT, "DISCOVER_DIMENSION_STAT");
 
-            // DiscoverEnd repeats the DiscoverBegin list, except that the three STAT entries at
-            // the end of the Begin list are not included here.
+            // DiscoverEnd repeats the DiscoverBegin list.
             ec = TraceTypes.TraceEventClass.DiscoverEnd;
             sc = new Dictionary<object, object>();
             column.LookupDictionary.Add((int)ec, sc);
@@ -709,6 +708,9 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
             sc.Add((int)TraceTypes.DiscoverBeginSubclass.DISCOVER_MASTER_KEY, "DISCOVER_MASTER_KEY");
             sc.Add((int)TraceTypes.DiscoverBeginSubclass.MDSCHEMA_INPUT_DATASOURCES, "MDSCHEMA_INPUT_DATASOURCES");
             sc.Add((int)TraceTypes.DiscoverBeginSubclass.DISCOVER_LOCATIONS, "DISCOVER_LOCATIONS");
+            sc.Add((int)TraceTypes.DiscoverBeginSubclass.DISCOVER_PARTITION_DIMENSION_STAT, "DISCOVER_PARTITION_DIMENSION_STAT");
+            sc.Add((int)TraceTypes.DiscoverBeginSubclass.DISCOVER_PARTITION_STAT, "DISCOVER_PARTITION_STAT");
+            sc.Add((int)TraceTypes.DiscoverBeginSubclass.DISCOVER_DIMENSION_STAT, "DISCOVER_DIMENSION_STAT");
 
             // The Notification class takes its subclass codes from the
             // AuditobjectPermissionSubclass enum.

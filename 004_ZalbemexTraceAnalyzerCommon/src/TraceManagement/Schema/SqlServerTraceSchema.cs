@@ -372,13 +372,11 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
             aq.ColumnCode = 32;
             Columns.Add(aq);
 
-            // Handle is given ColumnCode 49, and RequestID is given the same code further down.
-            // Any lookup by code will meet both of them.
             TraceColumnDef<int, int, SqlDbType> ar
                 = new TraceColumnDef<int, int, SqlDbType>("Handle", ColumnKind.Unknown);
             ar.SqlTypeName = "[int]";
             ar.TooltipText = "Integer used by ODBC, OLE DB, or DB-Library to coordinate server execution.";
-            ar.ColumnCode = 49;
+            ar.ColumnCode = 33;
             Columns.Add(ar);
 
             TraceColumnDef<string, string, SqlDbType> @as

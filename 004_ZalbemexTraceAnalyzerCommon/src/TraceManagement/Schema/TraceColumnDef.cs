@@ -270,9 +270,8 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
                         comparee = comparee.ToLower().Replace(" ", String.Empty);
                         // A match in either direction is accepted, so "read" matches "Read Only"
                         // (stored as "readonly"), and the first match in dictionary order is
-                        // returned. A lookup string with only spaces becomes empty and matches any
-                        // string value.
-                        if (comparee.Contains(toCompare) || toCompare.Contains(comparee))
+                        // returned. An empty string on either side matches nothing.
+                        if (toCompare.Length > 0 && comparee.Length > 0 && (comparee.Contains(toCompare) || toCompare.Contains(comparee)))
                         {
                             return pair.Key;
                         }
