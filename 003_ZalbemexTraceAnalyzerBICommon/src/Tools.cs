@@ -272,27 +272,39 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
             if (objPath.StartsWith("cube:"))
             {
                 object objServer = CreateServerInstance(conn);
-
-                string strDbName = GetDatabaseNameFromObjectName(objPath);
-                string strCubeName = GetCubeNameFromObjectName(objPath);
-
-                object objDb = CreateDatabaseInstance(objServer, strDbName);
-                if (objDb != null)
+                try
                 {
-                    object objCube = CreateCubeInstance(objDb, strCubeName);
-                    return Tools.GetObjectProperties(objCube);
+                    string strDbName = GetDatabaseNameFromObjectName(objPath);
+                    string strCubeName = GetCubeNameFromObjectName(objPath);
+
+                    object objDb = CreateDatabaseInstance(objServer, strDbName);
+                    if (objDb != null)
+                    {
+                        object objCube = CreateCubeInstance(objDb, strCubeName);
+                        return Tools.GetObjectProperties(objCube);
+                    }
+                }
+                finally
+                {
+                    Disconnect(objServer);
                 }
             }
             else if (objPath.StartsWith("database:"))
             {
                 object objServer = CreateServerInstance(conn);
-
-                string strDbName = GetDatabaseNameFromObjectName(objPath);
-
-                object objDb= CreateDatabaseInstance(objServer, strDbName);
-                if (objDb != null)
+                try
                 {
-                    return Tools.GetObjectProperties(objDb);
+                    string strDbName = GetDatabaseNameFromObjectName(objPath);
+
+                    object objDb= CreateDatabaseInstance(objServer, strDbName);
+                    if (objDb != null)
+                    {
+                        return Tools.GetObjectProperties(objDb);
+                    }
+                }
+                finally
+                {
+                    Disconnect(objServer);
                 }
             }
 
@@ -667,6 +679,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
             xmlWriter.WriteStartElement("Properties");
             xmlWriter.WriteEndElement();
 
+            xmlWriter.WriteEndElement();
             xmlWriter.WriteEndElement();
             xmlWriter.WriteEndElement();
         }

@@ -95,8 +95,8 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.SchemaObjects
                             ITraceColumnDef esCol = this._schema.Columns["EventSubclass"];
                             object subClass = args.Data["EventSubclass"];
 
-                            // Subclasses are looked up per event class when the dictionary has
-                            // that class; otherwise the flat list is searched by the raw value.
+                            // Subclass names are turned into their ids through the event class's
+                            // own list when the dictionary has that class, else the flat list.
                             if (esCol.LookupDictionary.ContainsKey(ecid))
                             {
                                 foreach (KeyValuePair<Object, Object> subCt in esCol.LookupDictionary[ecid])
@@ -110,9 +110,12 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.SchemaObjects
                             }
                             else
                             {
-                                if (esCol.LookupList.ContainsKey(subClass))
+                                foreach (KeyValuePair<Object, Object> subCt in esCol.LookupList)
                                 {
-                                    args.Data["EventSubclass"] = esCol.LookupList[subClass];
+                                    if (String.Compare(subCt.Value.ToString(), subClass.ToString(), true) == 0)
+                                    {
+                                        args.Data["EventSubclass"] = subCt.Key;
+                                    }
                                 }
                             }
                         }
