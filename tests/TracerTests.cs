@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using Zalbemex.DbTools.Common;
@@ -20,6 +21,15 @@ namespace BackEnd.Tests
         /// </summary>
         class InstalledTraces : IDatabaseServices
         {
+            string[] _names;
+
+            public InstalledTraces(params string[] guids)
+            {
+                _names = new string[guids.Length];
+                for (int i = 0; i < guids.Length; i++)
+                    _names[i] = Proc + guids[i];
+            }
+
             public DataTable ExecuteSql(RecentConnection connection, string sql)
             {
                 if (sql.Contains("SERVERPROPERTY"))
@@ -27,7 +37,7 @@ namespace BackEnd.Tests
                 if (sql.Contains("net_address"))
                     return Table("key", "00155D010203");
                 if (sql.Contains("sysobjects"))
-                    return Table("name", Proc + "RUN", Proc + "PAUSE", Proc + "GONE", Proc + "NEW");
+                    return Table("name", _names);
                 if (sql.Contains("GetTraceIdRUN")) return Table("TraceId", 2);
                 if (sql.Contains("GetTraceIdPAUSE")) return Table("TraceId", 3);
                 if (sql.Contains("GetTraceIdGONE")) return Table("TraceId", 4);
@@ -35,12 +45,12 @@ namespace BackEnd.Tests
                 if (sql.Contains("fn_trace_getinfo(2)")) return Table("value", 1);
                 if (sql.Contains("fn_trace_getinfo(3)")) return Table("value", 0);
                 if (sql.Contains("fn_trace_getinfo(4)")) return Table("value");
-                if (sql.Contains("syscomments"))
+                if (sql.Contains("syscomments") && !sql.Contains("BAD'"))
                 {
                     DataTable text = new DataTable();
                     text.Columns.Add("encrypted", typeof(bool));
                     text.Columns.Add("text", typeof(string));
-                    text.Rows.Add(false, "-- [FILE_NAME]=['/traces/Trace7']");
+                    text.Rows.Add(sql.Contains("GONE'"), "-- [FILE_NAME]=['/traces/Trace" + (sql.Contains("RUN'") ? 9 : 7) + "']");
                     return text;
                 }
                 throw new InvalidOperationException("no such procedure");
@@ -58,7 +68,9 @@ namespace BackEnd.Tests
 
         public TracerTests()
         {
-            ApplicationServices.RegisterService(typeof(IDatabaseServices), new InstalledTraces());
+            ApplicationServices.RegisterService(typeof(IDatabaseServices), new InstalledTraces("RUN", "PAUSE", "GONE", "NEW"));
+            // each test starts as a new host would, with no trace numbers seen
+            typeof(PluginFactory).GetField("maxTaceNumber", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
         }
 
         [Fact]
@@ -139,6 +151,15 @@ namespace BackEnd.Tests
             Assert.Equal(Plugin.PluginState.Paused, ((Plugin)plugins[1]).State);
             Assert.Equal(Plugin.PluginState.Finished, ((Plugin)plugins[2]).State);
             Assert.Equal(Plugin.PluginState.Finished, ((Plugin)plugins[3]).State);
+
+            // the encrypted procedure of GONE gives no settings; the highest number sets the next name
+            Assert.False(((Plugin)plugins[2]).Parameters.ContainsKey("FILE_NAME"));
+            Assert.Equal("/traces/Trace7", plugins[3].DisplayName);
+            Assert.Equal("Trace10", PluginFactory.GetDefaultTraceName());
+
+            // a trace whose procedure cannot be read fails the whole list
+            ApplicationServices.RegisterService(typeof(IDatabaseServices), new InstalledTraces("RUN", "BAD", "NEW"));
+            Assert.Throws<ApplicationException>(() => new PluginFactory().GetInstalledInstances(new RecentConnection()));
         }
     }
 }

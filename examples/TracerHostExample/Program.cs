@@ -42,8 +42,9 @@ class Program
         foreach (Plugin plugin in plugins)
         {
             Console.Write(plugin.DisplayName + " (" + plugin.State + "), events:");
-            foreach (Plugin.EventInfo info in (List<Plugin.EventInfo>)plugin.Parameters["EVENTS"])
-                Console.Write(" " + info.EventId + "=" + info.ColumnId);
+            if (plugin.Parameters.ContainsKey("EVENTS"))
+                foreach (Plugin.EventInfo info in (List<Plugin.EventInfo>)plugin.Parameters["EVENTS"])
+                    Console.Write(" " + info.EventId + "=" + info.ColumnId);
             Console.WriteLine();
         }
         if (plugins.Count > 0)

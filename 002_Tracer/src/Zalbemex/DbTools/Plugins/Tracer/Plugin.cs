@@ -428,8 +428,10 @@ namespace Zalbemex.DbTools.Plugins.Tracer
 				(PluginFactory as PluginFactory).FillPluginInfo(ids, _databaseConnection, InstanceGuid, this);
 			}
 
-			StartTraceForm dlg = new StartTraceForm(this);
-			dlg.ShowDialog();
+			using (StartTraceForm dlg = new StartTraceForm(this))
+			{
+				dlg.ShowDialog();
+			}
 		}
 		#endregion
 

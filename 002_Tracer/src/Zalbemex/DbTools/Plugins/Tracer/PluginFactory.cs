@@ -230,7 +230,7 @@ namespace Zalbemex.DbTools.Plugins.Tracer
         }
         
         /// <summary>
-        /// Errors are swallowed, so a failure partway returns only the plugins built before it.
+        /// A failure partway is thrown to the caller with what went wrong, not a partial list.
         /// </summary>
         public List<IPlugin> GetInstalledInstances(RecentConnection conn)
         {
@@ -259,8 +259,9 @@ namespace Zalbemex.DbTools.Plugins.Tracer
                     plugins.Add(pl);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                throw new System.ApplicationException("The installed traces could not be read: " + ex.Message, ex);
             }
             return plugins;
         }
@@ -330,6 +331,9 @@ namespace Zalbemex.DbTools.Plugins.Tracer
 
             // Получение параметров трассировки
             string procText = GetProcedureText(dbServices, conn, TRACE_PROC_NAME + guid);
+            // An encrypted procedure's settings cannot be read, so the trace keeps its state alone.
+            if (procText == null)
+                return;
 
             string fileName;
             // get file name without extension
@@ -516,8 +520,8 @@ namespace Zalbemex.DbTools.Plugins.Tracer
         }
 
         /// <summary>
-        /// Only names with the default prefix and a numeric suffix count, e.g. "Trace7" sets the
-        /// counter to 7; the last file read sets it, whatever its size.
+        /// Only names with the default prefix and a numeric suffix count, e.g. "Trace7" raises the
+        /// counter to 7; a lower number leaves it as it is.
         /// </summary>
         private void CheckMaxTraceNumber(string fileName)
         {
@@ -525,7 +529,7 @@ namespace Zalbemex.DbTools.Plugins.Tracer
             if (fileName.StartsWith(DEFAULT_TRACE_NAME) && fileName.Length > DEFAULT_TRACE_NAME.Length)
             {
                 int num;
-                if (int.TryParse(fileName.Substring(DEFAULT_TRACE_NAME.Length), out num))
+                if (int.TryParse(fileName.Substring(DEFAULT_TRACE_NAME.Length), out num) && num > maxTaceNumber)
                 {
                     maxTaceNumber = num;
                 }
