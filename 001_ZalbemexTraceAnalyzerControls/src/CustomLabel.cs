@@ -22,7 +22,9 @@ namespace Zalbemex.TraceAnalyzer.Controls {
                 e.Graphics.TranslateTransform(0, ClientSize.Height);
             }
             e.Graphics.RotateTransform(this._angle);
-            e.Graphics.DrawString(this.Text, this.Font, new System.Drawing.SolidBrush(this.ForeColor), 0, 0);
+            using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(this.ForeColor)) {
+                e.Graphics.DrawString(this.Text, this.Font, brush, 0, 0);
+            }
          }
 
         [DefaultValue(0)]

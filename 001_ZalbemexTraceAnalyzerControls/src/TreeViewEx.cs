@@ -82,20 +82,15 @@ namespace Zalbemex.TraceAnalyzer.Controls
 		{
 			base.OnMouseDown(e);
 
-			if (!this._autoCheck)
-			{
-				return;
-			}
-
 			TreeNode node = this.GetNodeAt(e.Location);
 			if (node != null)
 			{
 				Rectangle rect = node.Bounds;
-				// The checkbox image sits left of the text bounds; clicks from 2 to 16 pixels left
-				// of the text, within the row's height, toggle it.
+				// The checkbox image sits left of the text bounds; with AutoCheck on, clicks from 2
+				// to 16 pixels left of the text, within the row's height, toggle it.
 				if ((e.X <= (rect.Left - 2)) && (e.X >= (rect.Left - 0x10)))
 				{
-					if ((e.Y >= rect.Y) && (e.Y <= rect.Bottom))
+					if (this._autoCheck && (e.Y >= rect.Y) && (e.Y <= rect.Bottom))
 					{
 						this.ChangeCheckBoxState(node);
 					}
@@ -205,7 +200,8 @@ namespace Zalbemex.TraceAnalyzer.Controls
 		}
 
 		/// <summary>
-		/// When false, mouse toggling, branch propagation and parent mixing are all disabled.
+		/// When false, mouse toggling, branch propagation and parent mixing are all disabled; link
+		/// clicks still raise NodeLinkClick.
 		/// </summary>
 		[DefaultValue(true)]
 		public bool AutoCheck

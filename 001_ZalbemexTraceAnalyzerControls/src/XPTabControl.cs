@@ -67,6 +67,10 @@ namespace Zalbemex.TraceAnalyzer.Controls
 			{
 				components.Dispose();
 			}
+			if (disposing)
+			{
+				_itemsMenu.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 
@@ -263,8 +267,12 @@ namespace Zalbemex.TraceAnalyzer.Controls
 			}
 			else if (e.Button == buttonItems)
 			{
-				// The menu is rebuilt on every click so it matches the current pages.
+				// The menu is rebuilt on every click so it matches the current pages; the old
+				// items are disposed.
+				ToolStripItem[] oldItems = new ToolStripItem[_itemsMenu.Items.Count];
+				_itemsMenu.Items.CopyTo(oldItems, 0);
 				_itemsMenu.Items.Clear();
+				foreach (ToolStripItem oldItem in oldItems) oldItem.Dispose();
 				for (int n=0; n<TabPages.Count; n++)
 				{
 					ToolStripMenuItem it = new ToolStripMenuItem (TabPages[n].Text);
@@ -600,9 +608,9 @@ namespace Zalbemex.TraceAnalyzer.Controls
 				int c = TabPages.IndexOf (tab);
 				int rw = 0;
 				// Advances the first visible page until the page's right edge fits. Each step adds
-				// that tab's width minus DistBetweenMovablePages to the allowance.
+				// that tab's width plus DistBetweenMovablePages, the room it frees, to the allowance.
 				while (w > (this.Width - toolBar1.Width + rw) && c < TabPages.Count - 1) {
-					rw += tab.Width - DistBetweenMovablePages;
+					rw += tab.Width + DistBetweenMovablePages;
 					c++;
 					tab = TabPages[c];
 				}

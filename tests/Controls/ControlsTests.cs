@@ -142,6 +142,22 @@ namespace BackEnd.Tests.Controls
                 Assert.False(Contains(bitmap, RandomColorGenerator.GetColorAt(1)));
             }
             chart.SelectElement("c");
+
+            // a new source drops the selection, and a row of zero gets no label
+            DataTable next = table.Clone();
+            next.Rows.Add("b", 2.0);
+            next.Rows.Add("zero", 0.0);
+            chart.DataSource = next;
+            chart.ShowLegend = false;
+            using (Bitmap bitmap = new Bitmap(200, 200))
+            {
+                using (Graphics g = Graphics.FromImage(bitmap))
+                {
+                    chart.DrawChart(g, bitmap.Size);
+                }
+                Assert.False(Contains(bitmap, Color.Red));
+                Assert.Equal(0, bitmap.GetPixel(1, 1).A);
+            }
         }
 
         static bool Contains(Bitmap bitmap, Color color)
@@ -220,6 +236,25 @@ namespace BackEnd.Tests.Controls
             right.Checked = false;
             Assert.Equal(2, root.ImageIndex);
             Assert.Equal(3, tree.imageList1.Images.Count);
+
+            // without AutoCheck a link node still answers a click
+            ClickedTree links = new ClickedTree();
+            links.AutoCheck = false;
+            links.CreateControl();
+            TreeNode link = links.Nodes.Add("open");
+            link.Tag = "Link";
+            List<TreeNode> clicked = new List<TreeNode>();
+            links.NodeLinkClick += delegate(object sender, TreeNodeMouseClickEventArgs e) { clicked.Add(e.Node); };
+            links.Click(link.Bounds.Left + 2, link.Bounds.Top + 2);
+            Assert.Equal(new TreeNode[] { link }, clicked.ToArray());
+        }
+
+        class ClickedTree : TreeViewEx
+        {
+            public void Click(int x, int y)
+            {
+                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            }
         }
 
         [Fact]

@@ -59,7 +59,10 @@ namespace Zalbemex.TraceAnalyzer.Controls.ActionList {
                 }
             }
             remove {
-                this._clickHandler = value;
+                // Removing the remembered handler stops it reaching items added later.
+                if (this._clickHandler == value) {
+                    this._clickHandler = null;
+                }
                 foreach (ToolStripItem item in _items) {
                     item.Click -= value;
                 }

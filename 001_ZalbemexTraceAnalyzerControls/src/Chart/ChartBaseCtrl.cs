@@ -26,6 +26,10 @@ namespace Zalbemex.TraceAnalyzer.Controls.Chart {
         }
 
         private void UpdateLegend() {
+            // The old entries are disposed, which also takes them out of the group.
+            for (int i = groupLegend.Controls.Count - 1; i >= 0; i--) {
+                groupLegend.Controls[i].Dispose();
+            }
             groupLegend.Controls.Clear();
             Dictionary<string, Color> legendItems = GetLegendItems();
             Dictionary<String, Color>.Enumerator enumerator = legendItems.GetEnumerator();

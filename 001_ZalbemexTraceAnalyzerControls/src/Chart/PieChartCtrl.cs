@@ -20,8 +20,8 @@ namespace Zalbemex.TraceAnalyzer.Controls.Chart {
         }
 
         /// <summary>
-        /// Both maps are keyed by row index and hold only rows with a usable value. Paths stay null
-        /// until the first draw.
+        /// Both maps are keyed by row index; paths hold the rows with a usable value and labels those
+        /// above zero. Paths stay null until the first draw.
         /// </summary>
         private Dictionary<int, Point> _labelPositions = new Dictionary<int, Point>();
         private Dictionary<int, GraphicsPath> _pieElementPaths = new Dictionary<int, GraphicsPath>();
@@ -66,7 +66,13 @@ namespace Zalbemex.TraceAnalyzer.Controls.Chart {
             base.OnDataSourceChanged();
             this._sum = 0;
             _labelPositions.Clear();
+            foreach (GraphicsPath path in _pieElementPaths.Values) {
+                if (path != null) {
+                    path.Dispose();
+                }
+            }
             _pieElementPaths.Clear();
+            _selectedPath = null;
             DataTable dtDump = this.DataSource as DataTable;
             if (dtDump == null) {
                 return;
@@ -78,9 +84,13 @@ namespace Zalbemex.TraceAnalyzer.Controls.Chart {
                     Object dur = dtDump.Rows[rowOffset][1];
                     if (dur == DBNull.Value || dur == null)
                         continue;
-                    _sum += Convert.ToDouble(dur);
+                    double value = Convert.ToDouble(dur);
+                    _sum += value;
                     _pieElementPaths.Add(rowOffset, null);
-                    _labelPositions.Add(rowOffset, new Point());
+                    // Only rows drawn as a slice get a label.
+                    if (value > 0.00) {
+                        _labelPositions.Add(rowOffset, new Point());
+                    }
                 }
                 catch {
                 }
@@ -139,14 +149,20 @@ namespace Zalbemex.TraceAnalyzer.Controls.Chart {
                     // Each slice is pushed 5 pixels outward along its mid-angle, within the
                     // 20-pixel margin.
                     path.AddPie(new Rectangle(new Point(20 + (int)x1, 20 - (int)y1), pieSize), startAngle, sweepAngle);
-                    g.FillPath(new System.Drawing.SolidBrush(RandomColorGenerator.GetColorAt(rowOffset)), path);
-                    g.DrawPath(new System.Drawing.Pen(System.Drawing.Color.Black), path);
+                    using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(RandomColorGenerator.GetColorAt(rowOffset))) {
+                        g.FillPath(brush, path);
+                    }
+                    using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Black)) {
+                        g.DrawPath(pen, path);
+                    }
                     this._labelPositions[rowOffset] = new Point(loc.X + (int)x, loc.Y - (int)y);
                 }
                 startAngle += sweepAngle;
             }
             if (_selectedPath != null) {
-                g.DrawPath(new Pen(Color.Red, 2), _selectedPath);
+                using (Pen pen = new Pen(Color.Red, 2)) {
+                    g.DrawPath(pen, _selectedPath);
+                }
             }
             // Labels are drawn on the chart only when the legend is hidden.
             if (!this.ShowLegend) {

@@ -94,18 +94,30 @@ namespace Zalbemex.TraceAnalyzer.Controls.WelcomePageRegionControl
             e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
             // Order matters: the band is drawn over the background, the title bar covers the
             // band's top, and the border is drawn last so nothing covers it.
-            e.Graphics.FillPath(new SolidBrush(_regionColor), radiusBackground);   //fill background
+            using (SolidBrush brush = new SolidBrush(_regionColor))
+                e.Graphics.FillPath(brush, radiusBackground);   //fill background
             // Zero or negative heights leave the band out.
             if (_topRegionHeight > 0)
             {
-                e.Graphics.FillPath(new SolidBrush(_topRegionColor), carpBackgroundRoundCornerPath);
+                using (SolidBrush brush = new SolidBrush(_topRegionColor))
+                    e.Graphics.FillPath(brush, carpBackgroundRoundCornerPath);
             }
-            e.Graphics.FillPath(new SolidBrush(_titleBackColor), radiusTitlePath);    //fill titlebar
-            e.Graphics.FillPath(new SolidBrush(_titleBackColor), multiRingsPath);     //fill multiRings
-            e.Graphics.DrawPath(new System.Drawing.Pen(_boundColor), radiusBackground);  //draw path of background
+            using (SolidBrush brush = new SolidBrush(_titleBackColor))
+            {
+                e.Graphics.FillPath(brush, radiusTitlePath);    //fill titlebar
+                e.Graphics.FillPath(brush, multiRingsPath);     //fill multiRings
+            }
+            using (System.Drawing.Pen pen = new System.Drawing.Pen(_boundColor))
+                e.Graphics.DrawPath(pen, radiusBackground);  //draw path of background
 
             // The caption is always white at (15, 5); its color is not a property.
-            e.Graphics.DrawString(_text, new Font(Font, FontStyle.Bold), Brushes.White, 15, 5);
+            using (Font bold = new Font(Font, FontStyle.Bold))
+                e.Graphics.DrawString(_text, bold, Brushes.White, 15, 5);
+
+            radiusBackground.Dispose();
+            radiusTitlePath.Dispose();
+            multiRingsPath.Dispose();
+            carpBackgroundRoundCornerPath.Dispose();
         }
 
         private Color _regionColor = Color.White;
@@ -116,7 +128,7 @@ namespace Zalbemex.TraceAnalyzer.Controls.WelcomePageRegionControl
         private string _text = string.Empty;
 
 
-        [DefaultValue("MidnightBlue")]
+        [DefaultValue(typeof(Color), "MidnightBlue")]
         public Color BoundaryColor
         {
             get
@@ -131,7 +143,7 @@ namespace Zalbemex.TraceAnalyzer.Controls.WelcomePageRegionControl
             }
         }
 
-        [DefaultValue("RoyalBlue")]
+        [DefaultValue(typeof(Color), "RoyalBlue")]
         public Color TitleBackColor
         {
             get
