@@ -17,7 +17,8 @@ namespace BackEnd.Tests
 
         /// <summary>
         /// The host's database service as a server would answer it whose traces' procedures ran:
-        /// the states that the SQL Server stand-in, which runs no procedure, cannot give.
+        /// the states that the SQL Server stand-in, which runs no procedure, cannot give. GONE's
+        /// procedure is encrypted and BAD's text cannot be read.
         /// </summary>
         class InstalledTraces : IDatabaseServices
         {
