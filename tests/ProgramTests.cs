@@ -48,6 +48,7 @@ namespace BackEnd.Tests
             File.WriteAllText(numbered, "<TraceData><Events><Event name=\"SQL:BatchCompleted\"><Column name=\"TextData\">SELECT 1</Column>"
                 + "<Column name=\"RowNumber\">7</Column><Column name=\"SPID\">53</Column></Event></Events></TraceData>");
             Assert.Contains("1 rows saved", Run("\"" + numbered + "\" -saveastable -S " + server.ServerName + " -D traces -T t2", out code));
+            File.Delete(numbered);
             saved = new DatabaseServices().ExecuteSql(server, "SELECT * FROM t2");
             Assert.Equal("SELECT 1", saved.Rows[0]["TextData"]);
             Assert.Equal(53, saved.Rows[0]["SPID"]);
