@@ -13,7 +13,7 @@ namespace Zalbemex.TraceAnalyzer.TraceReader
     {
         ITraceSchema _schema = null;
 
-        SqlDataAdapter _ad = new SqlDataAdapter();
+        SqlDataAdapter _adapter = new SqlDataAdapter();
         DataTable _data = new DataTable();
         List<string> _columns = new List<string>();
         Dictionary<string, int> _indices = new Dictionary<string, int>();
@@ -124,10 +124,10 @@ namespace Zalbemex.TraceAnalyzer.TraceReader
 
             tools.ExecuteNonQuery(conn, sSql);
 
-            SqlDataAdapter ad = new SqlDataAdapter();
+            SqlDataAdapter adapter = new SqlDataAdapter();
 
-            ad.InsertCommand = new SqlCommand();
-            ad.InsertCommand.Connection = new SqlConnection(tools.GetConnectionString(conn));
+            adapter.InsertCommand = new SqlCommand();
+            adapter.InsertCommand.Connection = new SqlConnection(tools.GetConnectionString(conn));
 
             StringBuilder sbColumns = new StringBuilder();
             StringBuilder sbParameters = new StringBuilder();
@@ -138,11 +138,11 @@ namespace Zalbemex.TraceAnalyzer.TraceReader
             bool needComma = false;
             for (int i = 0; i < _columns.Count; i++)
             {
-                string TraceColumnName = _columns[i];
-                ITraceColumnDef columnDef = _columnDefs[TraceColumnName];
+                string columnName = _columns[i];
+                ITraceColumnDef columnDef = _columnDefs[columnName];
 
                 // RowNumber is left out of the INSERT so the database supplies its value.
-                if (TraceColumnName != "RowNumber")
+                if (columnName != "RowNumber")
                 {
                     if (needComma)
                     {
@@ -150,21 +150,21 @@ namespace Zalbemex.TraceAnalyzer.TraceReader
                         sbParameters.Append(", ");
                     }
 
-                    sbColumns.Append("[" + TraceColumnName + "]");
-                    sbParameters.Append("@" + TraceColumnName);
-                    SqlParameter param = new SqlParameter("@"+TraceColumnName, columnDef.SqlType);
+                    sbColumns.Append("[" + columnName + "]");
+                    sbParameters.Append("@" + columnName);
+                    SqlParameter param = new SqlParameter("@"+columnName, columnDef.SqlType);
                     param.SourceVersion = DataRowVersion.Current;
-                    param.SourceColumn = TraceColumnName;
-                    ad.InsertCommand.Parameters.Add(param);
+                    param.SourceColumn = columnName;
+                    adapter.InsertCommand.Parameters.Add(param);
                     needComma = true;
                 }
             }
             sbColumns.Append(") VALUES (");
             sbColumns.Append(sbParameters.ToString());
             sbColumns.Append(")");
-            ad.InsertCommand.CommandText = sbColumns.ToString();
+            adapter.InsertCommand.CommandText = sbColumns.ToString();
 
-            _ad = ad;
+            _adapter = adapter;
             _reader = reader;
         }
 
@@ -178,7 +178,7 @@ namespace Zalbemex.TraceAnalyzer.TraceReader
             // rows before the next read.
             if (_data.Rows.Count > 500)
             {
-                _ad.Update(_data);
+                _adapter.Update(_data);
                 _data.Rows.Clear();
             }
             
@@ -188,7 +188,7 @@ namespace Zalbemex.TraceAnalyzer.TraceReader
             {
                 if (_data.Rows.Count > 0)
                 {
-                    _ad.Update(_data);
+                    _adapter.Update(_data);
                     _data.Rows.Clear();
                 }
 

@@ -126,13 +126,13 @@ namespace Zalbemex.TraceAnalyzer.ClientTools.Trace
 		public object CreateServerConnectionObject(RecentConnection conn)
 		{
 			Type type = _connectionObjAssembly.GetType("Microsoft.SqlServer.Management.Common.SqlConnectionInfo");
-			object connCmdLine = Activator.CreateInstance(type);
-			type.GetProperty("ServerName").SetValue(connCmdLine, conn.ServerName, new object[] { });
-			type.GetProperty("UserName").SetValue(connCmdLine, conn.UserName, new object[] { });
-			type.GetProperty("Password").SetValue(connCmdLine, conn.Password, new object[] { });
-			type.GetProperty("UseIntegratedSecurity").SetValue(connCmdLine, conn.AuthenticationMode == AuthenticationMode.Windows, new object[] { });
-			type.GetProperty("DatabaseName").SetValue(connCmdLine, conn.DatabaseName, new object[] { });
-			return connCmdLine;
+			object connectionInfo = Activator.CreateInstance(type);
+			type.GetProperty("ServerName").SetValue(connectionInfo, conn.ServerName, new object[] { });
+			type.GetProperty("UserName").SetValue(connectionInfo, conn.UserName, new object[] { });
+			type.GetProperty("Password").SetValue(connectionInfo, conn.Password, new object[] { });
+			type.GetProperty("UseIntegratedSecurity").SetValue(connectionInfo, conn.AuthenticationMode == AuthenticationMode.Windows, new object[] { });
+			type.GetProperty("DatabaseName").SetValue(connectionInfo, conn.DatabaseName, new object[] { });
+			return connectionInfo;
 		}
 
         /// <summary>
@@ -409,9 +409,9 @@ namespace Zalbemex.TraceAnalyzer.ClientTools.Trace
         {
 			// The reader takes the connection object, the table name and the owner name, in that
 			// order.
-			object connCmdLine = CreateServerConnectionObject(conn);
+			object connectionInfo = CreateServerConnectionObject(conn);
 			MethodInfo m = _traceReaderObject.GetType().GetMethod("InitializeAsReader");
-            m.Invoke(_traceReaderObject, new object[] { connCmdLine, conn.TableName, conn.TableOwnerName });
+            m.Invoke(_traceReaderObject, new object[] { connectionInfo, conn.TableName, conn.TableOwnerName });
         }
 
         /// <summary>
@@ -422,10 +422,10 @@ namespace Zalbemex.TraceAnalyzer.ClientTools.Trace
         /// <param name="destinationTable">Connection describing the destination table</param>
         public void InitializeAsWriter(TraceReader traceSource, RecentConnection destinationTable)
         {
-			object connCmdLine = CreateServerConnectionObject(destinationTable);
+			object connectionInfo = CreateServerConnectionObject(destinationTable);
 			MethodInfo m = _traceReaderObject.GetType().GetMethod("InitializeAsWriter");
             // The writer receives no owner name; only the table name is passed.
-            m.Invoke(_traceReaderObject, new object[] { traceSource.NativeObject, connCmdLine, destinationTable.TableName });
+            m.Invoke(_traceReaderObject, new object[] { traceSource.NativeObject, connectionInfo, destinationTable.TableName });
         }
     }
 }
