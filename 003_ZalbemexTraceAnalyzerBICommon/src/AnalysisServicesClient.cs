@@ -53,9 +53,9 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
             return Tools.GetDiscover(_server,_connection.DatabaseName,cubeID,DiscoverObjectType.Cube);
         }
 
-        public XmlReader GetDiscover(string cubeID, DiscoverObjectType objType)
+        public XmlReader GetDiscover(string objectID, DiscoverObjectType objType)
         {
-          return  Tools.GetDiscover(_server, _connection.DatabaseName, cubeID, objType);
+          return  Tools.GetDiscover(_server, _connection.DatabaseName, objectID, objType);
            
         }
 
@@ -98,7 +98,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
             // The collection is reached by reflection, so Add is looked up by its parameter type;
             // if no overload takes Tools.TraceEventClassType this is null and the first Invoke
             // below throws inside the try, skipping that event.
-            MethodInfo eventCollMethod = eventCollType.GetMethod("Add", new Type[] { Tools.TraceEventClassType });
+            MethodInfo eventAddMethod = eventCollType.GetMethod("Add", new Type[] { Tools.TraceEventClassType });
 
 
             //foreach supplied event, add events to trace
@@ -111,23 +111,22 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
                 // events than requested.
                 try
                 {
-                    object evt = eventCollMethod.Invoke(eventCollection, new object[] { Tools.GetTraceEventClassEnum(evKV.Key) });
+                    object evt = eventAddMethod.Invoke(eventCollection, new object[] { Tools.GetTraceEventClassEnum(evKV.Key) });
 
 
 
                     //foreach column required, add column to evt
 
-                    object evtColParam = evt.GetType().GetProperty("Columns").GetValue(evt, null);
+                    object eventColumns = evt.GetType().GetProperty("Columns").GetValue(evt, null);
 
-                    Type evtColParamType = evtColParam.GetType();
+                    Type eventColumnsType = eventColumns.GetType();
 
-                    MethodInfo evtColParamTypeInfo = evtColParamType.GetMethod("Add", new Type[] { Tools.TraceColumnType });
+                    MethodInfo columnAddMethod = eventColumnsType.GetMethod("Add", new Type[] { Tools.TraceColumnType });
 
                     for (int i = 0; i < evKV.Value.Count; i++)
                     {
 
-                        KeyValuePair<string, List<string>> kv = evKV;
-                        string colName = kv.Value[i];
+                        string colName = evKV.Value[i];
 
                         // Errors while adding a single column are swallowed, so one bad column
                         // does not drop the event or its other columns.
@@ -147,7 +146,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
 
                             if (colInstance != null)
                             {
-                                evtColParamTypeInfo.Invoke(evtColParam, new object[] {colInstance});
+                                columnAddMethod.Invoke(eventColumns, new object[] {colInstance});
                             }
 
                         }

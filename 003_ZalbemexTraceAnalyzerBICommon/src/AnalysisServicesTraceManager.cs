@@ -52,8 +52,8 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
             Thread thread = new Thread(DoStopThread);
             thread.Start(trace);
 
-            ProgressForm prf = new ProgressForm("Stopping the trace...", thread);
-            prf.ShowDialogWithDelay();
+            ProgressForm progressForm = new ProgressForm("Stopping the trace...", thread);
+            progressForm.ShowDialogWithDelay();
 
         }
 
@@ -105,9 +105,9 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
             DateTime dt = DateTime.Now;
             // Fields are not zero-padded and minutes reuse the "_mm" tag of the month; for month
             // 3, day 7 at 9:05:02 the text after the year is _mm3_dd7_hh9_mm5_ss2.
-            String Serial = dt.Year + "_mm" + dt.Month + "_dd" + dt.Day + "_hh" + dt.Hour + "_mm" + dt.Minute + "_ss" + dt.Second;
+            String serial = dt.Year + "_mm" + dt.Month + "_dd" + dt.Day + "_hh" + dt.Hour + "_mm" + dt.Minute + "_ss" + dt.Second;
 
-            ITrace trace = _client.CreateServerTrace(Serial, traceRepository, options);
+            ITrace trace = _client.CreateServerTrace(serial, traceRepository, options);
 
             trace.StartTime = DateTime.Now;
             Traces.Add(trace);
@@ -119,9 +119,9 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
         {
             //CALCULATE SEQUENCE NUMBER.
             DateTime dt = DateTime.Now;
-            String Serial = dt.Year + "_mm" + dt.Month + "_dd" + dt.Day + "_hh" + dt.Hour + "_mm" + dt.Minute + "_ss" + dt.Second;
+            String serial = dt.Year + "_mm" + dt.Month + "_dd" + dt.Day + "_hh" + dt.Hour + "_mm" + dt.Minute + "_ss" + dt.Second;
 
-            ITrace trace = _client.CreateServerTrace(Serial, tracePath, options);
+            ITrace trace = _client.CreateServerTrace(serial, tracePath, options);
 
             trace.StartTime = DateTime.Now;
             Traces.Add(trace);

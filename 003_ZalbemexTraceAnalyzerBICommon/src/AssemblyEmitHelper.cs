@@ -14,7 +14,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
     {
         private  static AssemblyBuilder asmBuilder;
         private static ModuleBuilder modBuilder;
-        static Type type;
+        static Type bridgeType;
 
         public static Type GetTraceEventBridgeType(Type typeTraceEventArgs)
         {
@@ -66,9 +66,9 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
                 ilEvent.Emit(OpCodes.Call, typeof(Trace).GetMethod("OnTraceEvent")); //call trace.OnTraceEvent
                 ilEvent.Emit(OpCodes.Ret);
 
-                type = bridgeTypeBuilder.CreateType();
+                bridgeType = bridgeTypeBuilder.CreateType();
             }
-            return type;
+            return bridgeType;
         }
     }
 }

@@ -185,10 +185,10 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
             Type objectType = database.GetType();
             object objCubes = objectType.GetProperty("Cubes").GetValue(database, new object[] { });
 
-            Type databaseType = objCubes.GetType();
-            int cnt = (int)databaseType.GetProperty("Count").GetValue(objCubes, new object[] { });
+            Type cubesType = objCubes.GetType();
+            int cnt = (int)cubesType.GetProperty("Count").GetValue(objCubes, new object[] { });
 
-            PropertyInfo pi = databaseType.GetProperty("Item", new Type[] { typeof(int) });
+            PropertyInfo pi = cubesType.GetProperty("Item", new Type[] { typeof(int) });
 
             for (int i = 0; i < cnt; i++)
             {
@@ -464,10 +464,10 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
         /// </summary>
         /// <param name="server"></param>
         /// <param name="databaseID"></param>
-        /// <param name="cubeID"></param>
+        /// <param name="objectID"></param>
         /// <param name="objType"></param>
         /// <returns></returns>
-        internal static XmlReader GetDiscover(object server, string databaseID, string cubeID, DiscoverObjectType objType)
+        internal static XmlReader GetDiscover(object server, string databaseID, string objectID, DiscoverObjectType objType)
         {
             LoadAssemblies();
 
@@ -487,14 +487,14 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
             {
                 WriteSoapEnvelopeWithDiscoverCube(xmlWriter,
                     (string)serverType.GetProperty("SessionID").GetValue(
-                    server, new object[] { }), databaseID, cubeID);
+                    server, new object[] { }), databaseID, objectID);
             }
             else if (objType == DiscoverObjectType.Dimension)
             {
-                // For dimensions the cubeID argument carries the dimension ID.
+                // For dimensions objectID is the dimension ID.
                 WriteSoapEnvelopeWithDiscoverDimension(xmlWriter,
                     (string)serverType.GetProperty("SessionID").GetValue(
-                    server, new object[] { }), databaseID, cubeID);
+                    server, new object[] { }), databaseID, objectID);
 
             }
             else if(objType==DiscoverObjectType.ServerProperties)
@@ -917,15 +917,15 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
                     // has length 4, the search starts at index 5 and finds the first dot at 8 and
                     // the next at 14, so the result is "Cube1". "cube:Db1.Cube1" gives "Cube1".
                     // With no dot, everything after "cube:" is returned, i.e. "Db1".
-                    int num2 = data.IndexOf(".", length + 1);
-                    if (num2 > 0)
+                    int firstDot = data.IndexOf(".", length + 1);
+                    if (firstDot > 0)
                     {
-                        int num3 = data.IndexOf(".", num2 + 1);
-                        if (num3 > 0)
+                        int secondDot = data.IndexOf(".", firstDot + 1);
+                        if (secondDot > 0)
                         {
-                            return data.Substring(num2 + 1, (num3 - num2) - 1);
+                            return data.Substring(firstDot + 1, (secondDot - firstDot) - 1);
                         }
-                        return data.Substring(num2 + 1);
+                        return data.Substring(firstDot + 1);
                     }
                     // This assumes exactly one separator character after the prefix. A string
                     // equal to the bare prefix would throw here.
@@ -945,15 +945,15 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
                     int length = item.Length;
                     // This is the same parsing as the cube name, so it returns the second
                     // dot-separated segment.
-                    int num2 = data.IndexOf(".", length + 1);
-                    if (num2 > 0)
+                    int firstDot = data.IndexOf(".", length + 1);
+                    if (firstDot > 0)
                     {
-                        int num3 = data.IndexOf(".", num2 + 1);
-                        if (num3 > 0)
+                        int secondDot = data.IndexOf(".", firstDot + 1);
+                        if (secondDot > 0)
                         {
-                            return data.Substring(num2 + 1, (num3 - num2) - 1);
+                            return data.Substring(firstDot + 1, (secondDot - firstDot) - 1);
                         }
-                        return data.Substring(num2 + 1);
+                        return data.Substring(firstDot + 1);
                     }
                     return data.Substring(item.Length + 1);
                 }
@@ -967,13 +967,12 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
             {
                 if (data.StartsWith(item))
                 {
-                    int length = item.Length;
                     // For aggregations the last dot-separated segment is the name, e.g.
                     // "aggregation:Db1.Cube1.Agg1" gives "Agg1".
-                    int num2 = data.LastIndexOf(".");
-                    if (num2 > 0)
+                    int lastDot = data.LastIndexOf(".");
+                    if (lastDot > 0)
                     {
-                        return data.Substring(num2 + 1);
+                        return data.Substring(lastDot + 1);
                     }
                     return data.Substring(item.Length + 1);
                 }
@@ -1028,12 +1027,12 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
                 if (data.StartsWith(item))
                 {
                     int length = item.Length;
-                    int num2 = data.IndexOf(".", length + 1);
-                    if (num2 > 0)
+                    int firstDot = data.IndexOf(".", length + 1);
+                    if (firstDot > 0)
                     {
                         // For "cube:Db1.Cube1" this is Substring(5, 8 - 4 - 1) = "Db1", the text
                         // between the prefix separator and the first dot.
-                        return data.Substring(length + 1, (num2 - length) - 1);
+                        return data.Substring(length + 1, (firstDot - length) - 1);
                     }
                     return data.Substring(item.Length + 1);
                 }
@@ -1048,12 +1047,11 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
             {
                 if (data.StartsWith(item))
                 {
-                    int length = item.Length;
                     // For attributes the last dot-separated segment is the name.
-                    int num2 = data.LastIndexOf(".");
-                    if (num2 > 0)
+                    int lastDot = data.LastIndexOf(".");
+                    if (lastDot > 0)
                     {
-                        return data.Substring(num2 + 1);
+                        return data.Substring(lastDot + 1);
                     }
                     return data.Substring(item.Length + 1);
                 }

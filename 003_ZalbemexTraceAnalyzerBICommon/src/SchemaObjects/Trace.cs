@@ -125,14 +125,14 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.SchemaObjects
                 }
             }
 
-            Object tt = String.Empty;
+            Object applicationName = String.Empty;
             // Events whose ApplicationName begins with "Zalbemex" reach neither TraceEvent nor the
             // table.
-            if (args.Data.TryGetValue("ApplicationName", out tt))
+            if (args.Data.TryGetValue("ApplicationName", out applicationName))
             {
-                if (tt != null)
+                if (applicationName != null)
                 {
-                    if (tt.ToString().StartsWith("Zalbemex"))
+                    if (applicationName.ToString().StartsWith("Zalbemex"))
                         return;
                 }
             }
@@ -164,13 +164,13 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.SchemaObjects
 
                 _table.Rows.Add(dr);
 
-                _counter++;
-                // The fifth cached row triggers Update and clears the table, so _counter stays
-                // between 0 and 4; _adapter must be set whenever _table is.
-                if (_counter > 4)
+                _cachedRowCount++;
+                // The fifth cached row triggers Update and clears the table, so _cachedRowCount
+                // stays between 0 and 4; _adapter must be set whenever _table is.
+                if (_cachedRowCount > 4)
                 {
                     _adapter.Update(_table);
-                    _counter = 0;
+                    _cachedRowCount = 0;
                     _table.Rows.Clear();
                 }
             }
@@ -339,7 +339,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.SchemaObjects
         {
             get
             {
-                return _counter;
+                return _cachedRowCount;
             }
         }
 
@@ -354,10 +354,10 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.SchemaObjects
                 _table.Rows.Clear();
             }
 
-            _counter = 0;
+            _cachedRowCount = 0;
         }
 
-        int _counter;
+        int _cachedRowCount;
 
         TraceState _traceState;
         ITraceSchema _schema;

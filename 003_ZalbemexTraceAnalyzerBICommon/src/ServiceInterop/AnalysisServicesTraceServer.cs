@@ -82,10 +82,10 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.ServiceInterop
 
             // Activator.GetObject only creates a proxy and makes no connection; the first
             // GetDomainName call is the actual probe.
-            var o = Activator.GetObject(typeof(AnalysisServicesTraceServer), serviceUrl);
+            object proxy = Activator.GetObject(typeof(AnalysisServicesTraceServer), serviceUrl);
 
 
-            AnalysisServicesTraceServer recorder = o as AnalysisServicesTraceServer;
+            AnalysisServicesTraceServer recorder = proxy as AnalysisServicesTraceServer;
 
             bool listening = false;
 
@@ -116,7 +116,7 @@ namespace Zalbemex.TraceAnalyzer.BI.Common.ServiceInterop
                 Thread.Sleep(300);
 
                 Activator.GetObject(typeof(AnalysisServicesTraceServer), serviceUrl);
-                recorder = o as AnalysisServicesTraceServer;
+                recorder = proxy as AnalysisServicesTraceServer;
 
                 try
                 {
