@@ -174,17 +174,17 @@ namespace Zalbemex.TraceAnalyzer.Common
 		public static double GetMeasurement (System.Collections.Hashtable measurements, string key)
 		{
 
-			double numKey;
+			double measurement;
 			if (measurements.Contains(key))
 			{
 
 				try
 				{
-					numKey = System.Convert.ToDouble(measurements[key]);
+					measurement = System.Convert.ToDouble(measurements[key]);
 				}
 				catch
 				{
-					numKey = 0.0;
+					measurement = 0.0;
 				}
 
 			}
@@ -193,7 +193,7 @@ namespace Zalbemex.TraceAnalyzer.Common
 				return 0.0;
 			}
 
-			return numKey;
+			return measurement;
 		}
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace Zalbemex.TraceAnalyzer.Common.Graphics
 
         public static void FillOfficeRectTemplate(System.Drawing.Graphics g, Rectangle r, Color templateColor, Color borderColor)
         {
-            int middle = r.Top + System.Convert.ToInt32(r.Height / 2);
+            int middle = r.Top + r.Height / 2;
             int radius = 2;
 
             GraphicsPath topMidPath = new GraphicsPath();

@@ -8,15 +8,15 @@ namespace Zalbemex.TraceAnalyzer.Common.Rss
     public class RssLoader
     {
         #region Constructors
-        public RssLoader(System.Reflection.Assembly asm, string rssResourceName, string rssUri)
+        public RssLoader(System.Reflection.Assembly asm, string rssStylesheetResourceName, string rssUri)
         {
             _asm = asm;
-            _rssStylesheetResourceName = rssResourceName;
+            _rssStylesheetResourceName = rssStylesheetResourceName;
             _rssUri = rssUri;
         }
 
-        public RssLoader(string rssResourceName, string rssUri) 
-            : this(System.Reflection.Assembly.GetExecutingAssembly(), rssResourceName, rssUri)
+        public RssLoader(string rssStylesheetResourceName, string rssUri) 
+            : this(System.Reflection.Assembly.GetExecutingAssembly(), rssStylesheetResourceName, rssUri)
         {
 
         }

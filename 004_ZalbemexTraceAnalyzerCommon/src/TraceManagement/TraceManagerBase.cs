@@ -66,7 +66,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
                         string name = reader.GetAttribute("Name");
                         string startTimeStr = reader.GetAttribute("StartTime");
                         string endTimeStr = reader.GetAttribute("EndTime");
-                        string fn = reader.GetAttribute("LogFileName");
+                        string logFileName = reader.GetAttribute("LogFileName");
 
                         // A trace with a time that cannot be parsed is skipped silently, and the
                         // rest still load.
@@ -78,7 +78,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
                             if (!string.IsNullOrEmpty(endTimeStr))
                                 tr.EndTime = DateTime.Parse(endTimeStr, System.Globalization.CultureInfo.InvariantCulture);
 
-                            tr.LogFileName = fn;
+                            tr.LogFileName = logFileName;
                             tr.ServerConnection = _conn;
                             _traces.Add(tr);
                         }
@@ -139,9 +139,9 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
                     traceNode.Attributes.Append(finish);
                     finish.InnerText = _traces[i].EndTime.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
-                    System.Xml.XmlAttribute profTrace = doc.CreateAttribute("LogFileName");
-                    traceNode.Attributes.Append(profTrace);
-                    profTrace.InnerText = _traces[i].LogFileName;
+                    System.Xml.XmlAttribute logFile = doc.CreateAttribute("LogFileName");
+                    traceNode.Attributes.Append(logFile);
+                    logFile.InnerText = _traces[i].LogFileName;
                 }
             }
 
@@ -249,10 +249,10 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
         {
             List<ITrace> allTraces = new List<ITrace>();
 
-            bool moreChance = (DateTime.Now > startTime && DateTime.Now < endTime);
+            bool nowInRange = (DateTime.Now > startTime && DateTime.Now < endTime);
             for (int i = 0; i < _traces.Count; i++)
             {
-                ITrace trace = _traces[i] as ITrace;
+                ITrace trace = _traces[i];
                 if (trace is DetachedTrace)
                 {
                     if (trace.StartTime >= startTime && trace.StartTime <= endTime)
@@ -260,7 +260,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement
                         allTraces.Add(trace);
                     }
                 }
-                else if (moreChance)
+                else if (nowInRange)
                 {
                     allTraces.Add(trace);
                 }

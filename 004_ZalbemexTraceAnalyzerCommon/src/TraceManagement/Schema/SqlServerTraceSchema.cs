@@ -68,22 +68,22 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
 
             // EventClass is stored as an int, but its lookup list turns each code into a readable
             // name. The two type arguments differ here, unlike in most of the other columns.
-            TraceColumnDef<int, string, SqlDbType> c
+            TraceColumnDef<int, string, SqlDbType> eventClassColumn
                 = new TraceColumnDef<int, string, SqlDbType>
                     ("EventClass", ColumnKind.Dimention);
-            c.ColumnCode = 27;
-            c.SqlTypeName = "[int]";
-            c.SqlType = SqlDbType.Int;
-            c.TooltipText = "Type of event class captured.";
-            Columns.Add(c);
+            eventClassColumn.ColumnCode = 27;
+            eventClassColumn.SqlTypeName = "[int]";
+            eventClassColumn.SqlType = SqlDbType.Int;
+            eventClassColumn.TooltipText = "Type of event class captured.";
+            Columns.Add(eventClassColumn);
             // HeaderText is assigned after the column is added to Columns. That works only because
             // the same object is shared, not copied.
-            c.HeaderText = "Event Class";
+            eventClassColumn.HeaderText = "Event Class";
             // This is a virtual call made from the constructor. A derived override runs here
             // before the derived class's constructor body has run, although its field initializers
             // have already run. An override must not depend on state that the derived constructor
             // sets up.
-            InitializeEventClasses(c);
+            InitializeEventClasses(eventClassColumn);
 
             // Filtering is allowed on the statement text, but sorting is not. The column is stored
             // as ntext, which SQL Server cannot use in ORDER BY.
@@ -99,285 +99,285 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
 
             // DatabaseName is a dimension, so it can be used for grouping. Its third constructor
             // argument, 90, differs from the 70 used by the numeric ID columns.
-            TraceColumnDef<string, string, SqlDbType> e
+            TraceColumnDef<string, string, SqlDbType> databaseNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>
                     ("DatabaseName", ColumnKind.Dimention, 90);
-            e.HeaderText = "Database Name";
-            e.SqlTypeName = "[nvarchar](128)";
-            e.SqlType = SqlDbType.NVarChar;
-            e.TooltipText = "Name of the database in which the user statement is running.";
-            e.ColumnCode = 35;
-            Columns.Add(e);
+            databaseNameColumn.HeaderText = "Database Name";
+            databaseNameColumn.SqlTypeName = "[nvarchar](128)";
+            databaseNameColumn.SqlType = SqlDbType.NVarChar;
+            databaseNameColumn.TooltipText = "Name of the database in which the user statement is running.";
+            databaseNameColumn.ColumnCode = 35;
+            Columns.Add(databaseNameColumn);
 
-            TraceColumnDef<int, int, SqlDbType> g
+            TraceColumnDef<int, int, SqlDbType> databaseIDColumn
                 = new TraceColumnDef<int, int, SqlDbType>
                     ("DatabaseID", ColumnKind.Dimention, 70);
-            g.HeaderText = "Database ID";
-            g.SqlTypeName = "[int]";
-            g.SqlType = SqlDbType.Int;
-            g.TooltipText = "ID of the database.";
-            g.ColumnCode = 3;
-            Columns.Add(g);
+            databaseIDColumn.HeaderText = "Database ID";
+            databaseIDColumn.SqlTypeName = "[int]";
+            databaseIDColumn.SqlType = SqlDbType.Int;
+            databaseIDColumn.TooltipText = "ID of the database.";
+            databaseIDColumn.ColumnCode = 3;
+            Columns.Add(databaseIDColumn);
 
             // TransactionID is stored as bigint because its values can exceed the int range.
-            TraceColumnDef<long, long, SqlDbType> p
+            TraceColumnDef<long, long, SqlDbType> transactionIDColumn
                 = new TraceColumnDef<long, long, SqlDbType>
                     ("TransactionID", ColumnKind.Dimention, 70);
-            p.HeaderText = "Transaction ID";
-            p.SqlTypeName = "[bigint]";
-            p.SqlType = SqlDbType.BigInt;
-            p.TooltipText = "System-assigned ID of the transaction.";
-            p.ColumnCode = 4;
-            Columns.Add(p);
+            transactionIDColumn.HeaderText = "Transaction ID";
+            transactionIDColumn.SqlTypeName = "[bigint]";
+            transactionIDColumn.SqlType = SqlDbType.BigInt;
+            transactionIDColumn.TooltipText = "System-assigned ID of the transaction.";
+            transactionIDColumn.ColumnCode = 4;
+            Columns.Add(transactionIDColumn);
 
-            TraceColumnDef<string, string, SqlDbType> q
+            TraceColumnDef<string, string, SqlDbType> ntUserNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("NTUserName", ColumnKind.Dimention);
-            q.HeaderText = "NT User Name";
-            q.SqlTypeName = "[nvarchar](128)";
-            q.SqlType = SqlDbType.NVarChar;
-            q.TooltipText = "Windows user name.";
-            q.ColumnCode = 6;
-            Columns.Add(q);
+            ntUserNameColumn.HeaderText = "NT User Name";
+            ntUserNameColumn.SqlTypeName = "[nvarchar](128)";
+            ntUserNameColumn.SqlType = SqlDbType.NVarChar;
+            ntUserNameColumn.TooltipText = "Windows user name.";
+            ntUserNameColumn.ColumnCode = 6;
+            Columns.Add(ntUserNameColumn);
 
-            TraceColumnDef<string, string, SqlDbType> r
+            TraceColumnDef<string, string, SqlDbType> ntDomainNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("NTDomainName", ColumnKind.Dimention);
-            r.HeaderText = "NT Domain Name";
-            r.SqlTypeName = "[nvarchar](128)";
-            r.SqlType = SqlDbType.NVarChar;
-            r.TooltipText = "Microsoft Windows domain to which the user belongs.";
-            r.ColumnCode = 7;
-            Columns.Add(r);
+            ntDomainNameColumn.HeaderText = "NT Domain Name";
+            ntDomainNameColumn.SqlTypeName = "[nvarchar](128)";
+            ntDomainNameColumn.SqlType = SqlDbType.NVarChar;
+            ntDomainNameColumn.TooltipText = "Microsoft Windows domain to which the user belongs.";
+            ntDomainNameColumn.ColumnCode = 7;
+            Columns.Add(ntDomainNameColumn);
 
-            TraceColumnDef<string, string, SqlDbType> s
+            TraceColumnDef<string, string, SqlDbType> hostNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("HostName", ColumnKind.Dimention);
-            s.HeaderText = "Host Name";
-            s.SqlTypeName = "[nvarchar](128)";
-            s.SqlType = SqlDbType.NVarChar;
-            s.TooltipText = "Name of the computer on which the client is running.";
-            s.ColumnCode = 8;
-            Columns.Add(s);
+            hostNameColumn.HeaderText = "Host Name";
+            hostNameColumn.SqlTypeName = "[nvarchar](128)";
+            hostNameColumn.SqlType = SqlDbType.NVarChar;
+            hostNameColumn.TooltipText = "Name of the computer on which the client is running.";
+            hostNameColumn.ColumnCode = 8;
+            Columns.Add(hostNameColumn);
 
-            TraceColumnDef<int, int, SqlDbType> t
+            TraceColumnDef<int, int, SqlDbType> clientProcessIDColumn
                 = new TraceColumnDef<int, int, SqlDbType>
                     ("ClientProcessID", ColumnKind.Dimention, 70);
-            t.HeaderText = "Client Process ID";
-            t.SqlTypeName = "[int]";
-            t.SqlType = SqlDbType.Int;
-            t.TooltipText = "ID assigned by the host computer to the process where the client application is running.";
-            t.ColumnCode = 9;
-            Columns.Add(t);
+            clientProcessIDColumn.HeaderText = "Client Process ID";
+            clientProcessIDColumn.SqlTypeName = "[int]";
+            clientProcessIDColumn.SqlType = SqlDbType.Int;
+            clientProcessIDColumn.TooltipText = "ID assigned by the host computer to the process where the client application is running.";
+            clientProcessIDColumn.ColumnCode = 9;
+            Columns.Add(clientProcessIDColumn);
 
-            TraceColumnDef<string, string, SqlDbType> u
+            TraceColumnDef<string, string, SqlDbType> applicationNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("ApplicationName", ColumnKind.Dimention);
-            u.HeaderText = "Application Name";
-            u.SqlTypeName = "[nvarchar](128)";
-            u.SqlType = SqlDbType.NVarChar;
-            u.TooltipText = "Name of the client application that created the connection to an instance of SQL Server.";
-            u.ColumnCode = 10;
-            Columns.Add(u);
+            applicationNameColumn.HeaderText = "Application Name";
+            applicationNameColumn.SqlTypeName = "[nvarchar](128)";
+            applicationNameColumn.SqlType = SqlDbType.NVarChar;
+            applicationNameColumn.TooltipText = "Name of the client application that created the connection to an instance of SQL Server.";
+            applicationNameColumn.ColumnCode = 10;
+            Columns.Add(applicationNameColumn);
 
-            TraceColumnDef<string, string, SqlDbType> v
+            TraceColumnDef<string, string, SqlDbType> loginNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("LoginName", ColumnKind.Dimention);
-            v.HeaderText = "Login Name";
-            v.SqlTypeName = "[nvarchar](128)";
-            v.SqlType = SqlDbType.NVarChar;
-            v.TooltipText = "Name of the login of the user.";
-            v.ColumnCode = 11;
-            Columns.Add(v);
+            loginNameColumn.HeaderText = "Login Name";
+            loginNameColumn.SqlTypeName = "[nvarchar](128)";
+            loginNameColumn.SqlType = SqlDbType.NVarChar;
+            loginNameColumn.TooltipText = "Name of the login of the user.";
+            loginNameColumn.ColumnCode = 11;
+            Columns.Add(loginNameColumn);
 
             // SPID sets no HeaderText, so it keeps whatever header the definition gets by default.
-            TraceColumnDef<int, int, SqlDbType> w
+            TraceColumnDef<int, int, SqlDbType> spidColumn
                 = new TraceColumnDef<int, int, SqlDbType>("SPID", ColumnKind.Dimention, 70);
-            w.SqlTypeName = "[int]";
-            w.SqlType = SqlDbType.Int;
-            w.TooltipText = "Server Process ID assigned by SQL Server to the process associated with the client.";
-            w.ColumnCode = 12;
-            Columns.Add(w);
+            spidColumn.SqlTypeName = "[int]";
+            spidColumn.SqlType = SqlDbType.Int;
+            spidColumn.TooltipText = "Server Process ID assigned by SQL Server to the process associated with the client.";
+            spidColumn.ColumnCode = 12;
+            Columns.Add(spidColumn);
 
             // StartTime and EndTime are of kind Unknown, not Measurement or Dimention, even though
             // they are typed DateTime.
-            TraceColumnDef<DateTime, DateTime, SqlDbType> x
+            TraceColumnDef<DateTime, DateTime, SqlDbType> startTimeColumn
                 = new TraceColumnDef<DateTime, DateTime, SqlDbType>
                     ("StartTime", ColumnKind.Unknown, 150);
-            x.HeaderText = "Start Time";
-            x.SqlTypeName = "[datetime]";
-            x.SqlType = SqlDbType.DateTime;
-            x.TooltipText = "Time at which the event started, when available.";
-            x.ColumnCode = 14;
-            Columns.Add(x);
+            startTimeColumn.HeaderText = "Start Time";
+            startTimeColumn.SqlTypeName = "[datetime]";
+            startTimeColumn.SqlType = SqlDbType.DateTime;
+            startTimeColumn.TooltipText = "Time at which the event started, when available.";
+            startTimeColumn.ColumnCode = 14;
+            Columns.Add(startTimeColumn);
 
-            TraceColumnDef<DateTime, DateTime, SqlDbType> y
+            TraceColumnDef<DateTime, DateTime, SqlDbType> endTimeColumn
                 = new TraceColumnDef<DateTime, DateTime, SqlDbType>
                     ("EndTime", ColumnKind.Unknown, 150);
-            y.HeaderText = "End Time";
-            y.SqlTypeName = "[datetime]";
-            y.SqlType = SqlDbType.DateTime;
-            y.TooltipText = "Time at which the event ended.";
-            y.ColumnCode = 15;
-            Columns.Add(y);
+            endTimeColumn.HeaderText = "End Time";
+            endTimeColumn.SqlTypeName = "[datetime]";
+            endTimeColumn.SqlType = SqlDbType.DateTime;
+            endTimeColumn.TooltipText = "Time at which the event ended.";
+            endTimeColumn.ColumnCode = 15;
+            Columns.Add(endTimeColumn);
 
             // Duration, Reads, Writes and CPU are the Measurement columns. They are stored as
             // bigint, so large totals fit without overflowing the 32-bit int range.
-            TraceColumnDef<long, long, SqlDbType> z
+            TraceColumnDef<long, long, SqlDbType> durationColumn
                 = new TraceColumnDef<long, long, SqlDbType>
                     ("Duration", ColumnKind.Measurement, 75);
-            z.SqlTypeName = "[bigint]";
-            z.SqlType = SqlDbType.BigInt;
+            durationColumn.SqlTypeName = "[bigint]";
+            durationColumn.SqlType = SqlDbType.BigInt;
             // The tooltip states milliseconds. Any code that converts or displays Duration must
             // use the same unit this text promises.
-            z.TooltipText = "Amount of time (in milliseconds) taken by the event.";
-            z.ColumnCode = 13;
-            Columns.Add(z);
+            durationColumn.TooltipText = "Amount of time (in milliseconds) taken by the event.";
+            durationColumn.ColumnCode = 13;
+            Columns.Add(durationColumn);
 
-            TraceColumnDef<long, long, SqlDbType> aa
+            TraceColumnDef<long, long, SqlDbType> readsColumn
                 = new TraceColumnDef<long, long, SqlDbType>
                     ("Reads", ColumnKind.Measurement, 70);
-            aa.SqlTypeName = "[bigint]";
-            aa.SqlType = SqlDbType.BigInt;
-            aa.TooltipText = "Number of logical disk reads performed by the server on behalf of the event.";
-            aa.ColumnCode = 16;
-            Columns.Add(aa);
+            readsColumn.SqlTypeName = "[bigint]";
+            readsColumn.SqlType = SqlDbType.BigInt;
+            readsColumn.TooltipText = "Number of logical disk reads performed by the server on behalf of the event.";
+            readsColumn.ColumnCode = 16;
+            Columns.Add(readsColumn);
 
-            TraceColumnDef<long, long, SqlDbType> ab
+            TraceColumnDef<long, long, SqlDbType> writesColumn
                 = new TraceColumnDef<long, long, SqlDbType>("Writes", ColumnKind.Measurement, 70);
-            ab.SqlTypeName = "[bigint]";
-            ab.SqlType = SqlDbType.BigInt;
-            ab.TooltipText = "Number of physical disk writes performed by the server on behalf of the event.";
-            ab.ColumnCode = 17;
-            Columns.Add(ab);
+            writesColumn.SqlTypeName = "[bigint]";
+            writesColumn.SqlType = SqlDbType.BigInt;
+            writesColumn.TooltipText = "Number of physical disk writes performed by the server on behalf of the event.";
+            writesColumn.ColumnCode = 17;
+            Columns.Add(writesColumn);
 
-            TraceColumnDef<long, long, SqlDbType> ac
+            TraceColumnDef<long, long, SqlDbType> cpuColumn
                 = new TraceColumnDef<long, long, SqlDbType>("CPU", ColumnKind.Measurement, 70);
-            ac.SqlTypeName = "[bigint]";
-            ac.SqlType = SqlDbType.BigInt;
-            ac.TooltipText = "Amount of CPU time (in milliseconds) used by the event.";
-            ac.ColumnCode = 18;
-            Columns.Add(ac);
+            cpuColumn.SqlTypeName = "[bigint]";
+            cpuColumn.SqlType = SqlDbType.BigInt;
+            cpuColumn.TooltipText = "Amount of CPU time (in milliseconds) used by the event.";
+            cpuColumn.ColumnCode = 18;
+            Columns.Add(cpuColumn);
 
             // Permissions is a bigint because it holds a value representing a set of permission
             // types, which is wider than the int columns around it.
-            TraceColumnDef<long, long, SqlDbType> ad
+            TraceColumnDef<long, long, SqlDbType> permissionsColumn
                 = new TraceColumnDef<long, long, SqlDbType>("Permissions", ColumnKind.Unknown);
-            ad.SqlTypeName = "[bigint]";
-            ad.SqlType = SqlDbType.BigInt;
-            ad.TooltipText = "Integer value representing the type of permissions checked.";
-            ad.ColumnCode = 19;
-            Columns.Add(ad);
+            permissionsColumn.SqlTypeName = "[bigint]";
+            permissionsColumn.SqlType = SqlDbType.BigInt;
+            permissionsColumn.TooltipText = "Integer value representing the type of permissions checked.";
+            permissionsColumn.ColumnCode = 19;
+            Columns.Add(permissionsColumn);
 
-            TraceColumnDef<int, int, SqlDbType> ae
+            TraceColumnDef<int, int, SqlDbType> columnPermissionsColumn
                 = new TraceColumnDef<int, int, SqlDbType>("ColumnPermissions", ColumnKind.Unknown);
-            ae.SqlTypeName = "[int]";
-            ae.SqlType = SqlDbType.Int;
-            ae.TooltipText = "Indicates whether a column permission was set.";
-            ae.ColumnCode = 44;
-            Columns.Add(ae);
+            columnPermissionsColumn.SqlTypeName = "[int]";
+            columnPermissionsColumn.SqlType = SqlDbType.Int;
+            columnPermissionsColumn.TooltipText = "Indicates whether a column permission was set.";
+            columnPermissionsColumn.ColumnCode = 44;
+            Columns.Add(columnPermissionsColumn);
 
-            TraceColumnDef<int, int, SqlDbType> af
+            TraceColumnDef<int, int, SqlDbType> severityColumn
                 = new TraceColumnDef<int, int, SqlDbType>("Severity", ColumnKind.Unknown);
-            af.SqlTypeName = "[int]";
-            af.SqlType = SqlDbType.Int;
-            af.TooltipText = "Severity level of an exception.";
-            af.ColumnCode = 20;
-            Columns.Add(af);
+            severityColumn.SqlTypeName = "[int]";
+            severityColumn.SqlType = SqlDbType.Int;
+            severityColumn.TooltipText = "Severity level of an exception.";
+            severityColumn.ColumnCode = 20;
+            Columns.Add(severityColumn);
 
-            TraceColumnDef<int, int, SqlDbType> ag
+            TraceColumnDef<int, int, SqlDbType> eventSubClassColumn
                 = new TraceColumnDef<int, int, SqlDbType>("EventSubClass", ColumnKind.Unknown);
-            ag.SqlTypeName = "[int]";
-            ag.SqlType = SqlDbType.Int;
-            ag.TooltipText = "Type of event subclass, providing further information about each event class.";
-            ag.ColumnCode = 21;
-            Columns.Add(ag);
+            eventSubClassColumn.SqlTypeName = "[int]";
+            eventSubClassColumn.SqlType = SqlDbType.Int;
+            eventSubClassColumn.TooltipText = "Type of event subclass, providing further information about each event class.";
+            eventSubClassColumn.ColumnCode = 21;
+            Columns.Add(eventSubClassColumn);
 
             // ObjectID is declared as a string column stored as nvarchar(128), whereas ObjectID2
             // further down is an int.
-            TraceColumnDef<string, string, SqlDbType> ah
+            TraceColumnDef<string, string, SqlDbType> objectIDColumn
                 = new TraceColumnDef<string, string, SqlDbType>("ObjectID", ColumnKind.Unknown);
-            ah.SqlTypeName = "[nvarchar](128)";
-            ah.SqlType = SqlDbType.NVarChar;
-            ah.TooltipText = "System-assigned ID of the object.";
-            ah.ColumnCode = 22;
-            Columns.Add(ah);
+            objectIDColumn.SqlTypeName = "[nvarchar](128)";
+            objectIDColumn.SqlType = SqlDbType.NVarChar;
+            objectIDColumn.TooltipText = "System-assigned ID of the object.";
+            objectIDColumn.ColumnCode = 22;
+            Columns.Add(objectIDColumn);
 
             // Success sets SqlTypeName but not SqlType, so its SqlType keeps the definition's
             // default value.
-            TraceColumnDef<int, int, SqlDbType> ai
+            TraceColumnDef<int, int, SqlDbType> successColumn
                 = new TraceColumnDef<int, int, SqlDbType>("Success", ColumnKind.Unknown);
-            ai.SqlTypeName = "[int]";
-            ai.TooltipText = "Represents whether the event was successful.";
-            ai.ColumnCode = 23;
-            Columns.Add(ai);
+            successColumn.SqlTypeName = "[int]";
+            successColumn.TooltipText = "Represents whether the event was successful.";
+            successColumn.ColumnCode = 23;
+            Columns.Add(successColumn);
 
-            TraceColumnDef<int, int, SqlDbType> aj
+            TraceColumnDef<int, int, SqlDbType> indexIDColumn
                 = new TraceColumnDef<int, int, SqlDbType>("IndexID", ColumnKind.Unknown);
-            aj.SqlTypeName = "[int]";
-            aj.TooltipText = "ID for the index on the object affected by the event.";
-            aj.SqlType = SqlDbType.Int;
-            aj.ColumnCode = 24;
-            Columns.Add(aj);
+            indexIDColumn.SqlTypeName = "[int]";
+            indexIDColumn.TooltipText = "ID for the index on the object affected by the event.";
+            indexIDColumn.SqlType = SqlDbType.Int;
+            indexIDColumn.ColumnCode = 24;
+            Columns.Add(indexIDColumn);
 
             // IntegerData likewise sets only SqlTypeName, so its SqlType is left at the default.
-            TraceColumnDef<int, int, SqlDbType> ak
+            TraceColumnDef<int, int, SqlDbType> integerDataColumn
                 = new TraceColumnDef<int, int, SqlDbType>("IntegerData", ColumnKind.Unknown);
-            ak.SqlTypeName = "[int]";
-            ak.TooltipText = "Integer value dependent on the event class captured in the trace.";
-            ak.ColumnCode = 25;
-            Columns.Add(ak);
+            integerDataColumn.SqlTypeName = "[int]";
+            integerDataColumn.TooltipText = "Integer value dependent on the event class captured in the trace.";
+            integerDataColumn.ColumnCode = 25;
+            Columns.Add(integerDataColumn);
 
-            TraceColumnDef<string, string, SqlDbType> al
+            TraceColumnDef<string, string, SqlDbType> serverNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("ServerName", ColumnKind.Dimention);
-            al.SqlTypeName = "[nvarchar](128)";
-            al.HeaderText = "Server Name";
-            al.SqlType = SqlDbType.NVarChar;
-            al.TooltipText = "Name of the instance of SQL Server being traced.";
-            al.ColumnCode = 26;
-            Columns.Add(al);
+            serverNameColumn.SqlTypeName = "[nvarchar](128)";
+            serverNameColumn.HeaderText = "Server Name";
+            serverNameColumn.SqlType = SqlDbType.NVarChar;
+            serverNameColumn.TooltipText = "Name of the instance of SQL Server being traced.";
+            serverNameColumn.ColumnCode = 26;
+            Columns.Add(serverNameColumn);
 
             #region 2005 Columns
 
             // ObjectType is a Dimention, so object types can be grouped, but it sets no SqlType,
             // only the [int] type name.
-            TraceColumnDef<int, int, SqlDbType> am
+            TraceColumnDef<int, int, SqlDbType> objectTypeColumn
                 = new TraceColumnDef<int, int, SqlDbType>("ObjectType", ColumnKind.Dimention);
-            am.SqlTypeName = "[int]";
-            am.HeaderText = "Object Type";
-            am.TooltipText = "Value representing the type of the object involved in the event.";
-            am.ColumnCode = 28;
-            Columns.Add(am);
+            objectTypeColumn.SqlTypeName = "[int]";
+            objectTypeColumn.HeaderText = "Object Type";
+            objectTypeColumn.TooltipText = "Value representing the type of the object involved in the event.";
+            objectTypeColumn.ColumnCode = 28;
+            Columns.Add(objectTypeColumn);
 
-            TraceColumnDef<int, int, SqlDbType> an
+            TraceColumnDef<int, int, SqlDbType> nestLevelColumn
                 = new TraceColumnDef<int, int, SqlDbType>("NestLevel", ColumnKind.Unknown);
-            an.SqlTypeName = "[int]";
-            an.TooltipText = "Integer representing the data returned by @@NESTLEVEL.";
-            an.ColumnCode = 29;
-            Columns.Add(an);
+            nestLevelColumn.SqlTypeName = "[int]";
+            nestLevelColumn.TooltipText = "Integer representing the data returned by @@NESTLEVEL.";
+            nestLevelColumn.ColumnCode = 29;
+            Columns.Add(nestLevelColumn);
 
-            TraceColumnDef<int, int, SqlDbType> ao
+            TraceColumnDef<int, int, SqlDbType> stateColumn
                 = new TraceColumnDef<int, int, SqlDbType>("State", ColumnKind.Unknown);
-            ao.SqlTypeName = "[int]";
-            ao.TooltipText = "Equivalent to an error state code.";
-            ao.ColumnCode = 30;
-            Columns.Add(ao);
+            stateColumn.SqlTypeName = "[int]";
+            stateColumn.TooltipText = "Equivalent to an error state code.";
+            stateColumn.ColumnCode = 30;
+            Columns.Add(stateColumn);
 
-            TraceColumnDef<int, int, SqlDbType> ap
+            TraceColumnDef<int, int, SqlDbType> errorColumn
                 = new TraceColumnDef<int, int, SqlDbType>("Error", ColumnKind.Unknown);
-            ap.SqlTypeName = "[int]";
-            ap.TooltipText = "Error number of a given event.";
-            ap.ColumnCode = 31;
-            Columns.Add(ap);
+            errorColumn.SqlTypeName = "[int]";
+            errorColumn.TooltipText = "Error number of a given event.";
+            errorColumn.ColumnCode = 31;
+            Columns.Add(errorColumn);
 
-            TraceColumnDef<int, int, SqlDbType> aq
+            TraceColumnDef<int, int, SqlDbType> modeColumn
                 = new TraceColumnDef<int, int, SqlDbType>("Mode", ColumnKind.Unknown);
-            aq.SqlTypeName = "[int]";
-            aq.TooltipText = "Integer used by various events to describe a state the event has received or is requesting.";
-            aq.ColumnCode = 32;
-            Columns.Add(aq);
+            modeColumn.SqlTypeName = "[int]";
+            modeColumn.TooltipText = "Integer used by various events to describe a state the event has received or is requesting.";
+            modeColumn.ColumnCode = 32;
+            Columns.Add(modeColumn);
 
-            TraceColumnDef<int, int, SqlDbType> ar
+            TraceColumnDef<int, int, SqlDbType> handleColumn
                 = new TraceColumnDef<int, int, SqlDbType>("Handle", ColumnKind.Unknown);
-            ar.SqlTypeName = "[int]";
-            ar.TooltipText = "Integer used by ODBC, OLE DB, or DB-Library to coordinate server execution.";
-            ar.ColumnCode = 33;
-            Columns.Add(ar);
+            handleColumn.SqlTypeName = "[int]";
+            handleColumn.TooltipText = "Integer used by ODBC, OLE DB, or DB-Library to coordinate server execution.";
+            handleColumn.ColumnCode = 33;
+            Columns.Add(handleColumn);
 
             TraceColumnDef<string, string, SqlDbType> @as
                 = new TraceColumnDef<string, string, SqlDbType>("ObjectName", ColumnKind.Unknown);
@@ -388,255 +388,255 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
             @as.ColumnCode = 34;
             Columns.Add(@as);
 
-            TraceColumnDef<string, string, SqlDbType> at
+            TraceColumnDef<string, string, SqlDbType> fileNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("FileName", ColumnKind.Unknown);
-            at.SqlTypeName = "[nvarchar](128)";
-            at.SqlType = SqlDbType.NVarChar;
-            at.TooltipText = "The logical name of the file being modified.";
-            at.ColumnCode = 36;
-            Columns.Add(at);
+            fileNameColumn.SqlTypeName = "[nvarchar](128)";
+            fileNameColumn.SqlType = SqlDbType.NVarChar;
+            fileNameColumn.TooltipText = "The logical name of the file being modified.";
+            fileNameColumn.ColumnCode = 36;
+            Columns.Add(fileNameColumn);
 
-            TraceColumnDef<string, string, SqlDbType> au
+            TraceColumnDef<string, string, SqlDbType> ownerNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("OwnerName", ColumnKind.Dimention);
-            au.SqlTypeName = "[nvarchar](128)";
-            au.SqlType = SqlDbType.NVarChar;
-            au.TooltipText = "Database user name of the object owner.";
-            au.ColumnCode = 37;
-            Columns.Add(au);
+            ownerNameColumn.SqlTypeName = "[nvarchar](128)";
+            ownerNameColumn.SqlType = SqlDbType.NVarChar;
+            ownerNameColumn.TooltipText = "Database user name of the object owner.";
+            ownerNameColumn.ColumnCode = 37;
+            Columns.Add(ownerNameColumn);
 
-            TraceColumnDef<string, string, SqlDbType> av
+            TraceColumnDef<string, string, SqlDbType> roleNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("RoleName", ColumnKind.Dimention);
-            av.SqlTypeName = "[nvarchar](128)";
-            av.SqlType = SqlDbType.NVarChar;
-            av.TooltipText = "Name of an application role being enabled.";
-            av.ColumnCode = 38;
-            Columns.Add(av);
+            roleNameColumn.SqlTypeName = "[nvarchar](128)";
+            roleNameColumn.SqlType = SqlDbType.NVarChar;
+            roleNameColumn.TooltipText = "Name of an application role being enabled.";
+            roleNameColumn.ColumnCode = 38;
+            Columns.Add(roleNameColumn);
 
-            TraceColumnDef<string, string, SqlDbType> aw
+            TraceColumnDef<string, string, SqlDbType> targetUserNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("TargetUserName", ColumnKind.Dimention);
-            aw.SqlTypeName = "[nvarchar](128)";
-            aw.SqlType = SqlDbType.NVarChar;
-            aw.TooltipText = "For actions which target a database user (for example, granting permission to a user), the name of that user.";
-            aw.ColumnCode = 39;
-            Columns.Add(aw);
+            targetUserNameColumn.SqlTypeName = "[nvarchar](128)";
+            targetUserNameColumn.SqlType = SqlDbType.NVarChar;
+            targetUserNameColumn.TooltipText = "For actions which target a database user (for example, granting permission to a user), the name of that user.";
+            targetUserNameColumn.ColumnCode = 39;
+            Columns.Add(targetUserNameColumn);
 
-            TraceColumnDef<string, string, SqlDbType> ax
+            TraceColumnDef<string, string, SqlDbType> dbUserNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("DBUserName", ColumnKind.Dimention);
-            ax.SqlTypeName = "[nvarchar](128)";
-            ax.SqlType = SqlDbType.NVarChar;
-            ax.TooltipText = "SQL Server user name of the client.";
-            ax.ColumnCode = 40;
-            Columns.Add(ax);
+            dbUserNameColumn.SqlTypeName = "[nvarchar](128)";
+            dbUserNameColumn.SqlType = SqlDbType.NVarChar;
+            dbUserNameColumn.TooltipText = "SQL Server user name of the client.";
+            dbUserNameColumn.ColumnCode = 40;
+            Columns.Add(dbUserNameColumn);
 
             // LoginSid and TargetLoginSid are binary values stored as [image] and marked Hidden,
             // like BinaryData.
-            TraceColumnDef<byte[], byte[], SqlDbType> ay
+            TraceColumnDef<byte[], byte[], SqlDbType> loginSidColumn
                 = new TraceColumnDef<byte[], byte[], SqlDbType>("LoginSid", ColumnKind.Hidden);
-            ay.SqlTypeName = "[image]";
-            ay.SqlType = SqlDbType.Image;
-            ay.TooltipText = "Security identification number (SID) of the logged-in user.";
-            ay.ColumnCode = 41;
-            Columns.Add(ay);
+            loginSidColumn.SqlTypeName = "[image]";
+            loginSidColumn.SqlType = SqlDbType.Image;
+            loginSidColumn.TooltipText = "Security identification number (SID) of the logged-in user.";
+            loginSidColumn.ColumnCode = 41;
+            Columns.Add(loginSidColumn);
 
-            TraceColumnDef<string, string, SqlDbType> az
+            TraceColumnDef<string, string, SqlDbType> targetLoginNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("TargetLoginName", ColumnKind.Dimention);
-            az.SqlTypeName = "[nvarchar](128)";
-            az.SqlType = SqlDbType.NVarChar;
-            az.TooltipText = "For actions which target a login (for example, adding a new login), the name of the targeted login.";
-            az.ColumnCode = 42;
-            Columns.Add(az);
+            targetLoginNameColumn.SqlTypeName = "[nvarchar](128)";
+            targetLoginNameColumn.SqlType = SqlDbType.NVarChar;
+            targetLoginNameColumn.TooltipText = "For actions which target a login (for example, adding a new login), the name of the targeted login.";
+            targetLoginNameColumn.ColumnCode = 42;
+            Columns.Add(targetLoginNameColumn);
 
-            TraceColumnDef<byte[], byte[], SqlDbType> ba
+            TraceColumnDef<byte[], byte[], SqlDbType> targetLoginSidColumn
                 = new TraceColumnDef<byte[], byte[], SqlDbType>("TargetLoginSid", ColumnKind.Hidden);
-            ba.SqlTypeName = "[image]";
-            ba.SqlType = SqlDbType.Image;
-            ba.TooltipText = "For actions which target a login (for example, adding a new login), the SID of the targeted login.";
-            ba.ColumnCode = 43;
-            Columns.Add(ba);
+            targetLoginSidColumn.SqlTypeName = "[image]";
+            targetLoginSidColumn.SqlType = SqlDbType.Image;
+            targetLoginSidColumn.TooltipText = "For actions which target a login (for example, adding a new login), the SID of the targeted login.";
+            targetLoginSidColumn.ColumnCode = 43;
+            Columns.Add(targetLoginSidColumn);
 
-            TraceColumnDef<string, string, SqlDbType> bb
+            TraceColumnDef<string, string, SqlDbType> linkedServerNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("LinkedServerName", ColumnKind.Dimention);
-            bb.SqlTypeName = "[nvarchar](128)";
-            bb.SqlType = SqlDbType.NVarChar;
-            bb.TooltipText = "Linked server name.";
-            bb.ColumnCode = 45;
-            Columns.Add(bb);
+            linkedServerNameColumn.SqlTypeName = "[nvarchar](128)";
+            linkedServerNameColumn.SqlType = SqlDbType.NVarChar;
+            linkedServerNameColumn.TooltipText = "Linked server name.";
+            linkedServerNameColumn.ColumnCode = 45;
+            Columns.Add(linkedServerNameColumn);
 
             // GUID is stored as uniqueidentifier and mapped to System.Guid, so it takes a
             // parameter of that type rather than a string.
-            TraceColumnDef<Guid, Guid, SqlDbType> bc
+            TraceColumnDef<Guid, Guid, SqlDbType> guidColumn
                 = new TraceColumnDef<Guid, Guid, SqlDbType>("GUID", ColumnKind.Unknown);
-            bc.SqlTypeName = "[uniqueidentifier]";
-            bc.SqlType = SqlDbType.UniqueIdentifier;
-            bc.TooltipText = "GUID value.";
-            bc.ColumnCode = 54;
-            Columns.Add(bc);
+            guidColumn.SqlTypeName = "[uniqueidentifier]";
+            guidColumn.SqlType = SqlDbType.UniqueIdentifier;
+            guidColumn.TooltipText = "GUID value.";
+            guidColumn.ColumnCode = 54;
+            Columns.Add(guidColumn);
 
             #endregion
 
             #region 2008 Columns
 
-            TraceColumnDef<int, int, SqlDbType> bd
+            TraceColumnDef<int, int, SqlDbType> requestIDColumn
                 = new TraceColumnDef<int, int, SqlDbType>("RequestID", ColumnKind.Unknown);
-            bd.SqlTypeName = "[int]";
-            bd.SqlType = SqlDbType.Int;
-            bd.TooltipText = "Request ID";
-            bd.ColumnCode = 49;
-            Columns.Add(bd);
+            requestIDColumn.SqlTypeName = "[int]";
+            requestIDColumn.SqlType = SqlDbType.Int;
+            requestIDColumn.TooltipText = "Request ID";
+            requestIDColumn.ColumnCode = 49;
+            Columns.Add(requestIDColumn);
 
             // XactSequence is a bigint, like TransactionID.
-            TraceColumnDef<long, long, SqlDbType> be
+            TraceColumnDef<long, long, SqlDbType> xactSequenceColumn
                 = new TraceColumnDef<long, long, SqlDbType>("XactSequence", ColumnKind.Unknown);
-            be.SqlTypeName = "[bigint]";
-            be.SqlType = SqlDbType.BigInt;
-            be.TooltipText = "XactSequence";
-            be.ColumnCode = 50;
+            xactSequenceColumn.SqlTypeName = "[bigint]";
+            xactSequenceColumn.SqlType = SqlDbType.BigInt;
+            xactSequenceColumn.TooltipText = "XactSequence";
+            xactSequenceColumn.ColumnCode = 50;
             // need to set this since column is not to be shown on trace grid
-            be.AllowFilter = false;
-            Columns.Add(be);
+            xactSequenceColumn.AllowFilter = false;
+            Columns.Add(xactSequenceColumn);
 
             // EventSequence is an int column. Filtering is turned off for it, as it is for
             // XactSequence.
-            TraceColumnDef<int, int, SqlDbType> bf
+            TraceColumnDef<int, int, SqlDbType> eventSequenceColumn
                 = new TraceColumnDef<int, int, SqlDbType>("EventSequence", ColumnKind.Unknown);
-            bf.SqlTypeName = "[int]";
-            bf.SqlType = SqlDbType.Int;
-            bf.TooltipText = "EventSequence";
-            bf.ColumnCode = 51;
+            eventSequenceColumn.SqlTypeName = "[int]";
+            eventSequenceColumn.SqlType = SqlDbType.Int;
+            eventSequenceColumn.TooltipText = "EventSequence";
+            eventSequenceColumn.ColumnCode = 51;
             // need to set this since column is not to be shown on trace grid
-            bf.AllowFilter = false;
-            Columns.Add(bf);
+            eventSequenceColumn.AllowFilter = false;
+            Columns.Add(eventSequenceColumn);
             
-            TraceColumnDef<int, int, SqlDbType> bg
+            TraceColumnDef<int, int, SqlDbType> isSystemColumn
                 = new TraceColumnDef<int, int, SqlDbType>("IsSystem", ColumnKind.Unknown);
-            bg.SqlTypeName = "[int]";
-            bg.SqlType = SqlDbType.Int;
-            bg.TooltipText = "IsSystem";
-            bg.ColumnCode = 60;
-            Columns.Add(bg);
+            isSystemColumn.SqlTypeName = "[int]";
+            isSystemColumn.SqlType = SqlDbType.Int;
+            isSystemColumn.TooltipText = "IsSystem";
+            isSystemColumn.ColumnCode = 60;
+            Columns.Add(isSystemColumn);
 
-            TraceColumnDef<string, string, SqlDbType> bh
+            TraceColumnDef<string, string, SqlDbType> sessionLoginNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("SessionLoginName", ColumnKind.Dimention);
-            bh.SqlTypeName = "[nvarchar](128)";
-            bh.SqlType = SqlDbType.NVarChar;
-            bh.TooltipText = "SessionLoginName";
-            bh.ColumnCode = 64;
-            Columns.Add(bh);
+            sessionLoginNameColumn.SqlTypeName = "[nvarchar](128)";
+            sessionLoginNameColumn.SqlType = SqlDbType.NVarChar;
+            sessionLoginNameColumn.TooltipText = "SessionLoginName";
+            sessionLoginNameColumn.ColumnCode = 64;
+            Columns.Add(sessionLoginNameColumn);
 
-            TraceColumnDef<int, int, SqlDbType> bi
+            TraceColumnDef<int, int, SqlDbType> lineNumberColumn
                 = new TraceColumnDef<int, int, SqlDbType>("LineNumber", ColumnKind.Unknown);
-            bi.SqlTypeName = "[int]";
-            bi.SqlType = SqlDbType.Int;
-            bi.TooltipText = "LineNumber";
-            bi.ColumnCode = 5;
-            Columns.Add(bi);
+            lineNumberColumn.SqlTypeName = "[int]";
+            lineNumberColumn.SqlType = SqlDbType.Int;
+            lineNumberColumn.TooltipText = "LineNumber";
+            lineNumberColumn.ColumnCode = 5;
+            Columns.Add(lineNumberColumn);
 
             // IntegerData2, BigintData1 and BigintData2 are Hidden, like the binary columns.
-            TraceColumnDef<int, int, SqlDbType> bj
+            TraceColumnDef<int, int, SqlDbType> integerData2Column
                 = new TraceColumnDef<int, int, SqlDbType>("IntegerData2", ColumnKind.Hidden);
-            bj.SqlTypeName = "[int]";
-            bj.SqlType = SqlDbType.Int;
-            bj.TooltipText = "IntegerData2";
-            bj.ColumnCode = 55;
-            Columns.Add(bj);
+            integerData2Column.SqlTypeName = "[int]";
+            integerData2Column.SqlType = SqlDbType.Int;
+            integerData2Column.TooltipText = "IntegerData2";
+            integerData2Column.ColumnCode = 55;
+            Columns.Add(integerData2Column);
 
-            TraceColumnDef<int, int, SqlDbType> bk
+            TraceColumnDef<int, int, SqlDbType> offsetColumn
                 = new TraceColumnDef<int, int, SqlDbType>("Offset", ColumnKind.Unknown);
-            bk.SqlTypeName = "[int]";
-            bk.SqlType = SqlDbType.Int;
-            bk.TooltipText = "Offset";
-            bk.ColumnCode = 61;
-            Columns.Add(bk);
+            offsetColumn.SqlTypeName = "[int]";
+            offsetColumn.SqlType = SqlDbType.Int;
+            offsetColumn.TooltipText = "Offset";
+            offsetColumn.ColumnCode = 61;
+            Columns.Add(offsetColumn);
 
-            TraceColumnDef<int, int, SqlDbType> bl
+            TraceColumnDef<int, int, SqlDbType> sqlHandleColumn
                 = new TraceColumnDef<int, int, SqlDbType>("SqlHandle", ColumnKind.Unknown);
-            bl.SqlTypeName = "[int]";
-            bl.SqlType = SqlDbType.Int;
-            bl.TooltipText = "SqlHandle";
-            bl.ColumnCode = 63;
-            Columns.Add(bl);
+            sqlHandleColumn.SqlTypeName = "[int]";
+            sqlHandleColumn.SqlType = SqlDbType.Int;
+            sqlHandleColumn.TooltipText = "SqlHandle";
+            sqlHandleColumn.ColumnCode = 63;
+            Columns.Add(sqlHandleColumn);
 
             // RowCounts is the only Measurement column in this group. It is a bigint so that large
             // row totals do not overflow.
-            TraceColumnDef<long, long, SqlDbType> bm
+            TraceColumnDef<long, long, SqlDbType> rowCountsColumn
                 = new TraceColumnDef<long, long, SqlDbType>("RowCounts", ColumnKind.Measurement);
-            bm.SqlTypeName = "[bigint]";
-            bm.SqlType = SqlDbType.BigInt;
-            bm.TooltipText = "RowCounts";
-            bm.ColumnCode = 48;
-            Columns.Add(bm);
+            rowCountsColumn.SqlTypeName = "[bigint]";
+            rowCountsColumn.SqlType = SqlDbType.BigInt;
+            rowCountsColumn.TooltipText = "RowCounts";
+            rowCountsColumn.ColumnCode = 48;
+            Columns.Add(rowCountsColumn);
 
-            TraceColumnDef<int, int, SqlDbType> bn
+            TraceColumnDef<int, int, SqlDbType> sourceDatabaseIDColumn
                 = new TraceColumnDef<int, int, SqlDbType>("SourceDatabaseID", ColumnKind.Unknown);
-            bn.SqlTypeName = "[int]";
-            bn.SqlType = SqlDbType.Int;
-            bn.TooltipText = "Source Database ID";
-            bn.ColumnCode = 62;
-            Columns.Add(bn);
+            sourceDatabaseIDColumn.SqlTypeName = "[int]";
+            sourceDatabaseIDColumn.SqlType = SqlDbType.Int;
+            sourceDatabaseIDColumn.TooltipText = "Source Database ID";
+            sourceDatabaseIDColumn.ColumnCode = 62;
+            Columns.Add(sourceDatabaseIDColumn);
 
-            TraceColumnDef<int, int, SqlDbType> bo
+            TraceColumnDef<int, int, SqlDbType> objectID2Column
                 = new TraceColumnDef<int, int, SqlDbType>("ObjectID2", ColumnKind.Unknown);
-            bo.SqlTypeName = "[int]";
-            bo.SqlType = SqlDbType.Int;
-            bo.TooltipText = "Object ID2";
-            bo.ColumnCode = 56;
-            Columns.Add(bo);
+            objectID2Column.SqlTypeName = "[int]";
+            objectID2Column.SqlType = SqlDbType.Int;
+            objectID2Column.TooltipText = "Object ID2";
+            objectID2Column.ColumnCode = 56;
+            Columns.Add(objectID2Column);
 
-            TraceColumnDef<int, int, SqlDbType> bp
+            TraceColumnDef<int, int, SqlDbType> typeColumn
                 = new TraceColumnDef<int, int, SqlDbType>("Type", ColumnKind.Unknown);
-            bp.SqlTypeName = "[int]";
-            bp.SqlType = SqlDbType.Int;
-            bp.TooltipText = "Type";
-            bp.ColumnCode = 57;
-            Columns.Add(bp);
+            typeColumn.SqlTypeName = "[int]";
+            typeColumn.SqlType = SqlDbType.Int;
+            typeColumn.TooltipText = "Type";
+            typeColumn.ColumnCode = 57;
+            Columns.Add(typeColumn);
 
-            TraceColumnDef<string, string, SqlDbType> bq
+            TraceColumnDef<string, string, SqlDbType> parentNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("ParentName", ColumnKind.Unknown);
-            bq.SqlTypeName = "[nvarchar](128)";
-            bq.SqlType = SqlDbType.NVarChar;
-            bq.TooltipText = "ParentName";
-            bq.ColumnCode = 59;
-            Columns.Add(bq);
+            parentNameColumn.SqlTypeName = "[nvarchar](128)";
+            parentNameColumn.SqlType = SqlDbType.NVarChar;
+            parentNameColumn.TooltipText = "ParentName";
+            parentNameColumn.ColumnCode = 59;
+            Columns.Add(parentNameColumn);
 
-            TraceColumnDef<long, long, SqlDbType> br
+            TraceColumnDef<long, long, SqlDbType> bigintData1Column
                 = new TraceColumnDef<long, long, SqlDbType>("BigintData1", ColumnKind.Hidden);
-            br.SqlTypeName = "[bigint]";
-            br.SqlType = SqlDbType.BigInt;
-            br.TooltipText = "BigintData1";
-            br.ColumnCode = 52;
-            Columns.Add(br);
+            bigintData1Column.SqlTypeName = "[bigint]";
+            bigintData1Column.SqlType = SqlDbType.BigInt;
+            bigintData1Column.TooltipText = "BigintData1";
+            bigintData1Column.ColumnCode = 52;
+            Columns.Add(bigintData1Column);
 
-            TraceColumnDef<long, long, SqlDbType> bs
+            TraceColumnDef<long, long, SqlDbType> bigintData2Column
                 = new TraceColumnDef<long, long, SqlDbType>("BigintData2", ColumnKind.Hidden);
-            bs.SqlTypeName = "[bigint]";
-            bs.SqlType = SqlDbType.BigInt;
-            bs.TooltipText = "BigintData2";
-            bs.ColumnCode = 53;
-            Columns.Add(bs);
+            bigintData2Column.SqlTypeName = "[bigint]";
+            bigintData2Column.SqlType = SqlDbType.BigInt;
+            bigintData2Column.TooltipText = "BigintData2";
+            bigintData2Column.ColumnCode = 53;
+            Columns.Add(bigintData2Column);
 
-            TraceColumnDef<string, string, SqlDbType> bt
+            TraceColumnDef<string, string, SqlDbType> methodNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("MethodName", ColumnKind.Unknown);
-            bt.SqlTypeName = "[nvarchar](128)";
-            bt.SqlType = SqlDbType.NVarChar;
-            bt.TooltipText = "MethodName";
-            bt.ColumnCode = 47;
-            Columns.Add(bt);
+            methodNameColumn.SqlTypeName = "[nvarchar](128)";
+            methodNameColumn.SqlType = SqlDbType.NVarChar;
+            methodNameColumn.TooltipText = "MethodName";
+            methodNameColumn.ColumnCode = 47;
+            Columns.Add(methodNameColumn);
 
-            TraceColumnDef<int, int, SqlDbType> bu
+            TraceColumnDef<int, int, SqlDbType> ownerIDColumn
                 = new TraceColumnDef<int, int, SqlDbType>("OwnerID", ColumnKind.Unknown);
-            bu.SqlTypeName = "[int]";
-            bu.SqlType = SqlDbType.Int;
-            bu.TooltipText = "Owner ID";
-            bu.ColumnCode = 58;
-            Columns.Add(bu);
+            ownerIDColumn.SqlTypeName = "[int]";
+            ownerIDColumn.SqlType = SqlDbType.Int;
+            ownerIDColumn.TooltipText = "Owner ID";
+            ownerIDColumn.ColumnCode = 58;
+            Columns.Add(ownerIDColumn);
 
-            TraceColumnDef<string, string, SqlDbType> bv
+            TraceColumnDef<string, string, SqlDbType> providerNameColumn
                 = new TraceColumnDef<string, string, SqlDbType>("ProviderName", ColumnKind.Unknown);
-            bv.SqlTypeName = "[nvarchar](128)";
-            bv.SqlType = SqlDbType.NVarChar;
-            bv.TooltipText = "ProviderName";
-            bv.ColumnCode = 46;
-            Columns.Add(bv);
+            providerNameColumn.SqlTypeName = "[nvarchar](128)";
+            providerNameColumn.SqlType = SqlDbType.NVarChar;
+            providerNameColumn.TooltipText = "ProviderName";
+            providerNameColumn.ColumnCode = 46;
+            Columns.Add(providerNameColumn);
             #endregion
 
             #endregion

@@ -48,14 +48,14 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
             _defWidth = defWidth;
 
             string[] names = Enum.GetNames(typeof(TraceColumn));
-            // This local hides the _validColumns field, so the field stays an empty list.
-            List<string> _validColumns = new List<string>(names);
+            // The names are checked in a local list, so the _validColumns field stays an empty list.
+            List<string> validColumns = new List<string>(names);
 
             try
             {
                 // Only names that match a TraceColumn member set _columnType; any other name
                 // leaves it at the default value of the enum.
-                if (_validColumns.IndexOf(_name) > -1)
+                if (validColumns.IndexOf(_name) > -1)
                     _columnType = (TraceColumn)Enum.Parse(typeof(TraceColumn), _name);
             }
             catch
@@ -72,11 +72,11 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
             _name = name;
 
             string[] names = Enum.GetNames(typeof(TraceColumn));
-            List<string> _validColumns = new List<string>(names);
+            List<string> validColumns = new List<string>(names);
 
             try
             {
-                if (_validColumns.IndexOf(_name) > -1)
+                if (validColumns.IndexOf(_name) > -1)
                     _columnType = (TraceColumn)Enum.Parse(typeof(TraceColumn), _name);
             }
             catch
