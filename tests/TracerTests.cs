@@ -71,7 +71,7 @@ namespace BackEnd.Tests
         {
             ApplicationServices.RegisterService(typeof(IDatabaseServices), new InstalledTraces("RUN", "PAUSE", "GONE", "NEW"));
             // each test starts as a new host would, with no trace numbers seen
-            typeof(PluginFactory).GetField("maxTaceNumber", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+            typeof(PluginFactory).GetField("maxTraceNumber", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
         }
 
         [Fact]

@@ -22,8 +22,6 @@ public class RemoveTraceDefinition
 
             try
             {
-                Encoding encoding = Encoding.Unicode;
-
                 byte[] inputBuffer = new byte[stream.Length];
                 stream.Read(inputBuffer, 0, (int)stream.Length);
 

@@ -17,10 +17,10 @@ public class SetEventTrace {
             string file = "SetEventTrace.sql";
             // The name must match the embedded resource path exactly, or the stream is null and
             // reading Length throws.
-            Stream manifestResourceName = Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalbemex.DbTools.Plugins.Tracer.Scripts." + file);
+            Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalbemex.DbTools.Plugins.Tracer.Scripts." + file);
             try {
-                byte[] buffer = new Byte[manifestResourceName.Length];
-                manifestResourceName.Read(buffer, 0, (int)manifestResourceName.Length);
+                byte[] buffer = new Byte[stream.Length];
+                stream.Read(buffer, 0, (int)stream.Length);
                 RijndaelManaged rm = new RijndaelManaged();
                 // RijndaelManaged defaults to CBC with PKCS7 padding and 16-byte blocks, so the IV
                 // must be 16 bytes.
@@ -28,7 +28,7 @@ public class SetEventTrace {
                 Byte[] decryptData = decryptor.TransformFinalBlock(buffer, 0, buffer.Length);
                 return decryptData;
             } finally {
-                manifestResourceName.Close();
+                stream.Close();
             }
         }
     }

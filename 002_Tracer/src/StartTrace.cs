@@ -17,10 +17,10 @@ public class StartTrace {
             string file = "StartTrace.sql";
             // A null stream here, from a mismatched resource name, fails at Length with
             // NullReferenceException.
-            Stream manifestResourceName = Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalbemex.DbTools.Plugins.Tracer.Scripts." + file);
+            Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalbemex.DbTools.Plugins.Tracer.Scripts." + file);
             try {
-                byte[] buffer = new Byte[manifestResourceName.Length];
-                manifestResourceName.Read(buffer, 0, (int)manifestResourceName.Length);
+                byte[] buffer = new Byte[stream.Length];
+                stream.Read(buffer, 0, (int)stream.Length);
                 RijndaelManaged rm = new RijndaelManaged();
                 ICryptoTransform decryptor = rm.CreateDecryptor(_publicKey, _IV);
                 // The input must be a multiple of 16 bytes and padded correctly, or
@@ -28,7 +28,7 @@ public class StartTrace {
                 Byte[] decryptData = decryptor.TransformFinalBlock(buffer, 0, buffer.Length);
                 return decryptData;
             } finally {
-                manifestResourceName.Close();
+                stream.Close();
             }
         }
     }

@@ -14,17 +14,17 @@ public class StopTrace {
     internal Byte[] Value {
         get {
             string file = "StopTrace.sql";
-            Stream manifestResourceName = Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalbemex.DbTools.Plugins.Tracer.Scripts." + file);
+            Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalbemex.DbTools.Plugins.Tracer.Scripts." + file);
             try {
-                byte[] buffer = new Byte[manifestResourceName.Length];
-                manifestResourceName.Read(buffer, 0, (int)manifestResourceName.Length);
+                byte[] buffer = new Byte[stream.Length];
+                stream.Read(buffer, 0, (int)stream.Length);
                 RijndaelManaged rm = new RijndaelManaged();
                 ICryptoTransform decryptor = rm.CreateDecryptor(_publicKey, _IV);
                 // Padding is stripped here, so the result is shorter than the encrypted resource.
                 Byte[] decryptData = decryptor.TransformFinalBlock(buffer, 0, buffer.Length);
                 return decryptData;
             } finally {
-                manifestResourceName.Close();
+                stream.Close();
             }
         }
     }

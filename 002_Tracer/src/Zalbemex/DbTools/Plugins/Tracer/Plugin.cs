@@ -419,13 +419,13 @@ namespace Zalbemex.DbTools.Plugins.Tracer
 			{
 				// we want to reopen an existing trace. we need to distribute some additional information to the factory, so
 				// that it can init the rowset...
-				IDatabaseServices ids = (IDatabaseServices) ApplicationServices.GetService(typeof(IDatabaseServices));
-				if (ids == null)
+				IDatabaseServices dbServices = (IDatabaseServices) ApplicationServices.GetService(typeof(IDatabaseServices));
+				if (dbServices == null)
 				{
 					throw new ApplicationException("IDatabaseServices interface not imlpemented by host environment.");
 				}
 				
-				(PluginFactory as PluginFactory).FillPluginInfo(ids, _databaseConnection, InstanceGuid, this);
+				(PluginFactory as PluginFactory).FillPluginInfo(dbServices, _databaseConnection, InstanceGuid, this);
 			}
 
 			using (StartTraceForm dlg = new StartTraceForm(this))

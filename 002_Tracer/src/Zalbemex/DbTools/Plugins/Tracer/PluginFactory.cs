@@ -529,9 +529,9 @@ namespace Zalbemex.DbTools.Plugins.Tracer
             if (fileName.StartsWith(DEFAULT_TRACE_NAME) && fileName.Length > DEFAULT_TRACE_NAME.Length)
             {
                 int num;
-                if (int.TryParse(fileName.Substring(DEFAULT_TRACE_NAME.Length), out num) && num > maxTaceNumber)
+                if (int.TryParse(fileName.Substring(DEFAULT_TRACE_NAME.Length), out num) && num > maxTraceNumber)
                 {
-                    maxTaceNumber = num;
+                    maxTraceNumber = num;
                 }
             }
         }
@@ -557,7 +557,7 @@ namespace Zalbemex.DbTools.Plugins.Tracer
         /// <summary>
         /// Static, so the counter is shared by all factories and kept across loads.
         /// </summary>
-        private static int maxTaceNumber = 0;
+        private static int maxTraceNumber = 0;
         public static string DEFAULT_TRACE_NAME = "Trace";
         /// <summary>
         /// With counter 0 the next name is "Trace1"; -1 gives the bare "Trace" with no number.
@@ -566,8 +566,8 @@ namespace Zalbemex.DbTools.Plugins.Tracer
         {
             string nextIndex = string.Empty;
 
-            if (maxTaceNumber != -1)
-                nextIndex = (maxTaceNumber + 1).ToString();
+            if (maxTraceNumber != -1)
+                nextIndex = (maxTraceNumber + 1).ToString();
             return DEFAULT_TRACE_NAME + nextIndex;
         }
 
