@@ -11,12 +11,12 @@ namespace Zalbemex.TraceAnalyzer.Controls {
     public class CustomLabel: Label {
         private int _angle = 0;
         protected override void OnPaint(PaintEventArgs e) {
-            SizeF str0 = e.Graphics.MeasureString(this.Text, this.Font);
+            SizeF textSize = e.Graphics.MeasureString(this.Text, this.Font);
             if (this._angle == 90) {
                 // Rotation turns about the origin, so the text is shifted back into view. It moves
                 // right by the text height for 90 degrees and down by the client height for 270
                 // degrees.
-                e.Graphics.TranslateTransform(str0.Height, 0);
+                e.Graphics.TranslateTransform(textSize.Height, 0);
             }
             else if (this._angle == 270) {
                 e.Graphics.TranslateTransform(0, ClientSize.Height);

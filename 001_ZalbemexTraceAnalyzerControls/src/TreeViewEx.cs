@@ -88,7 +88,7 @@ namespace Zalbemex.TraceAnalyzer.Controls
 				Rectangle rect = node.Bounds;
 				// The checkbox image sits left of the text bounds; with AutoCheck on, clicks from 2
 				// to 16 pixels left of the text, within the row's height, toggle it.
-				if ((e.X <= (rect.Left - 2)) && (e.X >= (rect.Left - 0x10)))
+				if ((e.X <= (rect.Left - 2)) && (e.X >= (rect.Left - 16)))
 				{
 					if (this._autoCheck && (e.Y >= rect.Y) && (e.Y <= rect.Bottom))
 					{
@@ -97,10 +97,8 @@ namespace Zalbemex.TraceAnalyzer.Controls
 				}
 				else if (node.Tag != null && node.Tag.ToString() == "Link" && this.NodeLinkClickEvent != null)
 				{
-					TreeNodeMouseClickEventArgs args1;
-
-					args1 = new TreeNodeMouseClickEventArgs(node, e.Button, e.Clicks, e.X, e.Y);
-					this.NodeLinkClickEvent(this, args1);
+					TreeNodeMouseClickEventArgs args = new TreeNodeMouseClickEventArgs(node, e.Button, e.Clicks, e.X, e.Y);
+					this.NodeLinkClickEvent(this, args);
 				}
 			}
 		}

@@ -85,14 +85,14 @@ namespace Zalbemex.TraceAnalyzer.Controls
         /// </summary>
         public static Control GetControlAt(System.Drawing.Point screenPoint)
         {
-            Control mainForm = WinFormsServices.MainForm;
-            Control currentControl = mainForm;
-            while (mainForm != null)
+            Control control = WinFormsServices.MainForm;
+            Control currentControl = control;
+            while (control != null)
             {
-                mainForm = mainForm.GetChildAtPoint(mainForm.PointToClient(screenPoint));
-                if (mainForm != null)
+                control = control.GetChildAtPoint(control.PointToClient(screenPoint));
+                if (control != null)
                 {
-                    currentControl = mainForm;
+                    currentControl = control;
                 }
             }
             return currentControl;
@@ -100,14 +100,14 @@ namespace Zalbemex.TraceAnalyzer.Controls
 
         public static Control GetControlAt(Control topLevelControl, System.Drawing.Point screenPoint)
         {
-            Control mainForm = topLevelControl;
-            Control currentControl = mainForm;
-            while (mainForm != null)
+            Control control = topLevelControl;
+            Control currentControl = control;
+            while (control != null)
             {
-                mainForm = mainForm.GetChildAtPoint(mainForm.PointToClient(screenPoint));
-                if (mainForm != null)
+                control = control.GetChildAtPoint(control.PointToClient(screenPoint));
+                if (control != null)
                 {
-                    currentControl = mainForm;
+                    currentControl = control;
                 }
             }
             return currentControl;

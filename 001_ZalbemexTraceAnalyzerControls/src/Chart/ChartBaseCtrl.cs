@@ -35,23 +35,23 @@ namespace Zalbemex.TraceAnalyzer.Controls.Chart {
             Dictionary<String, Color>.Enumerator enumerator = legendItems.GetEnumerator();
             int offset = 0;
             while (enumerator.MoveNext()) {
-                Panel c1 = new Panel();
-                c1.Left = 5;
-                c1.Width = 12;
-                c1.Height = 5;
-                c1.BackColor = enumerator.Current.Value;
+                Panel swatch = new Panel();
+                swatch.Left = 5;
+                swatch.Width = 12;
+                swatch.Height = 5;
+                swatch.BackColor = enumerator.Current.Value;
                 Label label = new Label();
                 label.Text = enumerator.Current.Key;
                 label.Left = 22;
                 label.Height = 18;
                 label.Width = 300;
-                groupLegend.Controls.Add(c1);
+                groupLegend.Controls.Add(swatch);
                 groupLegend.Controls.Add(label);
                 // Each entry takes an 18-pixel row starting at 18, and the label sits 4 pixels
                 // above its 5-pixel swatch. The third entry gets a swatch top of 54 and a label
                 // top of 50.
-                c1.Top = 18 + offset * 18;
-                label.Top = c1.Top - 4;
+                swatch.Top = 18 + offset * 18;
+                label.Top = swatch.Top - 4;
                 offset ++;
             }
         }

@@ -29,12 +29,12 @@ namespace Zalbemex.TraceAnalyzer.Controls.Chart {
         private GraphicsPath _selectedPath = null;
 
         public override void SelectElement(object key) {
-            DataTable dtDump = this.DataSource as DataTable;
-            if (dtDump != null) {
-                for (int rowOffset = 0; rowOffset < dtDump.Rows.Count; rowOffset++) {
+            DataTable dtData = this.DataSource as DataTable;
+            if (dtData != null) {
+                for (int rowOffset = 0; rowOffset < dtData.Rows.Count; rowOffset++) {
                     // If several rows match the key, the last one that has a slice wins. Rows
                     // without a path entry cannot be selected.
-                    if (Object.Equals(dtDump.Rows[rowOffset][0], key)) {
+                    if (Object.Equals(dtData.Rows[rowOffset][0], key)) {
                         if (_pieElementPaths.ContainsKey(rowOffset)) {
                             _selectedPath = _pieElementPaths[rowOffset];
                         }
@@ -45,21 +45,21 @@ namespace Zalbemex.TraceAnalyzer.Controls.Chart {
         }
 
         public override Dictionary<string, Color> GetLegendItems() {
-            Dictionary<string, Color> theLegendItems = new Dictionary<string, Color>();
-            DataTable dtDump = this.DataSource as DataTable;
-            if (dtDump == null) {
-                return theLegendItems;
+            Dictionary<string, Color> legendItems = new Dictionary<string, Color>();
+            DataTable dtData = this.DataSource as DataTable;
+            if (dtData == null) {
+                return legendItems;
             }
-            for (int rowOffset = 0; rowOffset < dtDump.Rows.Count; rowOffset++) {
-                Object o = dtDump.Rows[rowOffset][1];
+            for (int rowOffset = 0; rowOffset < dtData.Rows.Count; rowOffset++) {
+                Object o = dtData.Rows[rowOffset][1];
                 // Rows with no value are left out of the legend, in line with the slices. Column 0
                 // must hold distinct strings, because the cast and Dictionary.Add throw otherwise.
                 if (o == null || o == DBNull.Value)
                     continue;
-                String key = (String)dtDump.Rows[rowOffset][0];
-                theLegendItems.Add(key, RandomColorGenerator.GetColorAt(rowOffset));
+                String key = (String)dtData.Rows[rowOffset][0];
+                legendItems.Add(key, RandomColorGenerator.GetColorAt(rowOffset));
             }
-            return theLegendItems;
+            return legendItems;
         }
 
         public override void OnDataSourceChanged() {
@@ -73,15 +73,15 @@ namespace Zalbemex.TraceAnalyzer.Controls.Chart {
             }
             _pieElementPaths.Clear();
             _selectedPath = null;
-            DataTable dtDump = this.DataSource as DataTable;
-            if (dtDump == null) {
+            DataTable dtData = this.DataSource as DataTable;
+            if (dtData == null) {
                 return;
             }
-            for (int rowOffset = 0; rowOffset < dtDump.Rows.Count; rowOffset++) {
+            for (int rowOffset = 0; rowOffset < dtData.Rows.Count; rowOffset++) {
                 try {
                     // A value that fails to convert is skipped by the catch, and its row gets no
                     // slice entry.
-                    Object dur = dtDump.Rows[rowOffset][1];
+                    Object dur = dtData.Rows[rowOffset][1];
                     if (dur == DBNull.Value || dur == null)
                         continue;
                     double value = Convert.ToDouble(dur);
@@ -168,8 +168,8 @@ namespace Zalbemex.TraceAnalyzer.Controls.Chart {
             if (!this.ShowLegend) {
                 Dictionary<int, Point>.Enumerator labelPositionsEnumerator = this._labelPositions.GetEnumerator();
                 while (labelPositionsEnumerator.MoveNext()) {
-                    KeyValuePair<int, Point> _labelPosition = labelPositionsEnumerator.Current;
-                    Rectangle rect = new Rectangle(_labelPosition.Value, new System.Drawing.Size());
+                    KeyValuePair<int, Point> labelPosition = labelPositionsEnumerator.Current;
+                    Rectangle rect = new Rectangle(labelPosition.Value, new System.Drawing.Size());
                     String str = Convert.ToString(dtData.Rows[labelPositionsEnumerator.Current.Key][0]);
                     SizeF result = g.MeasureString(str, this.Font);
                     // The box starts 1 pixel up and left of the text and is 3 pixels larger than

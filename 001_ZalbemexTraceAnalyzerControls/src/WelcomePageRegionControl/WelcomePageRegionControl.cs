@@ -47,7 +47,7 @@ namespace Zalbemex.TraceAnalyzer.Controls.WelcomePageRegionControl
             GraphicsPath radiusBackground = new GraphicsPath();
             GraphicsPath radiusTitlePath = new GraphicsPath();
             GraphicsPath multiRingsPath = new GraphicsPath();
-            GraphicsPath carpBackgroundRoundCornerPath = new GraphicsPath();
+            GraphicsPath topRegionPath = new GraphicsPath();
 
             //Draw path of background contains round corners
             radiusBackground.AddArc(new Rectangle(0, 0, radiusBound * 2, radiusBound * 2), 180, 90);
@@ -84,12 +84,12 @@ namespace Zalbemex.TraceAnalyzer.Controls.WelcomePageRegionControl
 
             // The band runs from the title's lower edge down to radiusTitle + radiusBound +
             // TopRegionHeight, e.g. 23 + 15 + 40 = 78 for a height of 40.
-            carpBackgroundRoundCornerPath.AddArc(new Rectangle(backgroundWidth - radiusBound * 2, radiusTitle, radiusBound * 2, radiusBound * 2), 270, 90);
-            carpBackgroundRoundCornerPath.AddLine(backgroundWidth - radiusBound, radiusTitle, radiusBound, radiusTitle);
-            carpBackgroundRoundCornerPath.AddArc(new Rectangle(0, radiusTitle, radiusBound * 2, radiusBound * 2), 180, 90);
-            carpBackgroundRoundCornerPath.AddLine(0, radiusTitle + radiusBound, 0, radiusTitle + radiusBound + _topRegionHeight);
-            carpBackgroundRoundCornerPath.AddLine(0, radiusTitle + radiusBound + _topRegionHeight, backgroundWidth, radiusTitle + radiusBound + _topRegionHeight);
-            carpBackgroundRoundCornerPath.AddLine(backgroundWidth, radiusTitle + radiusBound + _topRegionHeight, backgroundWidth, radiusTitle + radiusBound);
+            topRegionPath.AddArc(new Rectangle(backgroundWidth - radiusBound * 2, radiusTitle, radiusBound * 2, radiusBound * 2), 270, 90);
+            topRegionPath.AddLine(backgroundWidth - radiusBound, radiusTitle, radiusBound, radiusTitle);
+            topRegionPath.AddArc(new Rectangle(0, radiusTitle, radiusBound * 2, radiusBound * 2), 180, 90);
+            topRegionPath.AddLine(0, radiusTitle + radiusBound, 0, radiusTitle + radiusBound + _topRegionHeight);
+            topRegionPath.AddLine(0, radiusTitle + radiusBound + _topRegionHeight, backgroundWidth, radiusTitle + radiusBound + _topRegionHeight);
+            topRegionPath.AddLine(backgroundWidth, radiusTitle + radiusBound + _topRegionHeight, backgroundWidth, radiusTitle + radiusBound);
 
             e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
             // Order matters: the band is drawn over the background, the title bar covers the
@@ -100,7 +100,7 @@ namespace Zalbemex.TraceAnalyzer.Controls.WelcomePageRegionControl
             if (_topRegionHeight > 0)
             {
                 using (SolidBrush brush = new SolidBrush(_topRegionColor))
-                    e.Graphics.FillPath(brush, carpBackgroundRoundCornerPath);
+                    e.Graphics.FillPath(brush, topRegionPath);
             }
             using (SolidBrush brush = new SolidBrush(_titleBackColor))
             {
@@ -117,7 +117,7 @@ namespace Zalbemex.TraceAnalyzer.Controls.WelcomePageRegionControl
             radiusBackground.Dispose();
             radiusTitlePath.Dispose();
             multiRingsPath.Dispose();
-            carpBackgroundRoundCornerPath.Dispose();
+            topRegionPath.Dispose();
         }
 
         private Color _regionColor = Color.White;
