@@ -204,16 +204,16 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
             Columns.Add(schemaXMLData_1);
 
             //RemoveUnsupportedColumns
-            int i2 = 0;
+            int index = 0;
             // Base-class columns still tagged -999 were never assigned a code above and are
             // dropped here, so any inherited column that must survive needs a ColumnCode set
             // before this loop. Columns coded -1 are kept. The index only advances when nothing is
             // removed, because RemoveAt shifts the next column into the current slot.
-            while (i2 < Columns.Count)
+            while (index < Columns.Count)
                 {
-                if (Columns[i2].ColumnCode == -999)
-                    Columns.RemoveAt(i2);
-                else i2++;    
+                if (Columns[index].ColumnCode == -999)
+                    Columns.RemoveAt(index);
+                else index++;    
                 }
 
             #endregion

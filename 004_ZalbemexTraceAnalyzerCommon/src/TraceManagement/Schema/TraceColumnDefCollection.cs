@@ -9,16 +9,15 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
     public class TraceColumnDefCollection : List<ITraceColumnDef>
     {
         /// <summary>
-        /// The name match ignores case and returns the first match or null. 'new' hides the base
-        /// indexer only for string keys.
+        /// The name match ignores case and returns the first match or null.
         /// </summary>
-        public new ITraceColumnDef this[string name]
+        public ITraceColumnDef this[string name]
         {
             get
             {
                 for (int i = 0; i < this.Count; i++)
                 {
-                    ITraceColumnDef def = this[i] as ITraceColumnDef;
+                    ITraceColumnDef def = this[i];
                     if (string.Compare(def.Name, name, true) == 0)
                         return def;
                 }
@@ -33,7 +32,7 @@ namespace Zalbemex.TraceAnalyzer.Common.TraceManagement.Schema
             {
                 for (int i = 0; i < this.Count; i++)
                 {
-                    ITraceColumnDef def = this[i] as ITraceColumnDef;
+                    ITraceColumnDef def = this[i];
                     // Returns the first match. Columns built from a name that matches no member
                     // also carry the default TraceColumn value, so they can match that value here.
                     if (def.ColumnID.Equals(column))
