@@ -76,7 +76,7 @@ namespace Zalbemex.TraceAnalyzer.Common
 
 
 		[DllImport("kernel32",SetLastError=true,CharSet=CharSet.Auto)]
-		public static extern bool FillConsoleOutputCharacter(IntPtr hConsoleOupt,CHAR cCharacter,
+		public static extern bool FillConsoleOutputCharacter(IntPtr hConsoleOutput,CHAR cCharacter,
 			int nLength,COORD dwWriteCoord,out int lpNumberOfCharsWritten);
 
 		[DllImport("kernel32",SetLastError=true)]
@@ -98,7 +98,7 @@ namespace Zalbemex.TraceAnalyzer.Common
 		public static extern bool  GetNumberOfConsoleInputEvents(IntPtr hConsoleInput, out int lpNumberOfEvents);
 
 		[DllImport("kernel32",SetLastError=true)]
-		public static extern bool  GetConsoleScreenBufferInfo(IntPtr hConsoleInput, 
+		public static extern bool  GetConsoleScreenBufferInfo(IntPtr hConsoleOutput, 
 			out CONSOLE_SCREEN_BUFFER_INFO lpConsoleScreenBufferInfo);
 
 		/// <summary>
