@@ -335,11 +335,9 @@ namespace Zalbemex.DbTools.Plugins.Tracer
             if (procText == null)
                 return;
 
-            string fileName;
             // get file name without extension
-            string f = GetTraceParam(procText, "FILE_NAME");
             // Surrounding single quotes are stripped, e.g. 'C:\t\Trace3' becomes C:\t\Trace3.
-            fileName = f.Trim('\'');
+            string fileName = GetTraceParam(procText, "FILE_NAME").Trim('\'');
             // add info to params
             pl.Parameters.Add("FILE_NAME", fileName);
 
