@@ -741,14 +741,14 @@ namespace Zalbemex.TraceAnalyzer.BI.Common
             // handler signature matches whichever assembly version was loaded.
             Type bridgeType = AssemblyEmitHelper.GetTraceEventBridgeType(asTraceEventArgsType);
 
-            object parmBridge = Activator.CreateInstance(bridgeType, new object[] { trace });
+            object bridge = Activator.CreateInstance(bridgeType, new object[] { trace });
 
-            ((SchemaObjects.Trace)trace).Tag = parmBridge;
+            ((SchemaObjects.Trace)trace).Tag = bridge;
 
             // OnTraceEvent on the bridge must match the TraceEventHandler signature, or
             // CreateDelegate throws.
             traceObject.GetType().GetEvent("OnEvent").AddEventHandler(traceObject,
-            Delegate.CreateDelegate(asTraceEventHandlerType, parmBridge, "OnTraceEvent"));
+            Delegate.CreateDelegate(asTraceEventHandlerType, bridge, "OnTraceEvent"));
         }
 
         public static void StopTrace(object server, string traceId)
